@@ -167,7 +167,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Preferences
             {
                 if (childNode.Name == name) return childNode;
             }
-            return node;
+            return null;
         }
         /// <summary>
         /// Returns null when the node is null or has no attribute with that name.

@@ -9,7 +9,6 @@ using System.Windows;
 using System.Windows.Media;
 using Talrotro.OfficeTools.Infrastructure.Common.Configuration;
 using Talrotro.OfficeTools.Infrastructure.Common.Contracts;
-using Talrotro.Util.COM;
 
 namespace Talrotro.OfficeTools.Infrastructure.Common.Extensions
 {

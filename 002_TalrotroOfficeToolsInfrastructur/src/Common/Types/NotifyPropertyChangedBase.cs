@@ -7,6 +7,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
     using System.ComponentModel;
     using Microsoft.Office.Interop.Excel;
     using System.Reflection;
+    using IContainer = Talrotro.OfficeTools.Infrastructure.Common.Contracts.IContainer;
 
     /// <summary>
     /// Must be the base class for all shared, or object with bindings
