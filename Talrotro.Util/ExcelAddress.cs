@@ -81,6 +81,11 @@ namespace Talrotro.Util
         public int Column2Num { get; private set; }
         public int Row2Num { get; private set; }
 
+        private bool IsBlock
+        {
+            get { return Column2Num != ColumnNum || Row2Num != RowNum; }
+        }
+
         /// <summary>
         /// The part after the sheet: "$B$4", or "$B$4:$C$9" for a block.
         /// </summary>
@@ -94,10 +99,9 @@ namespace Talrotro.Util
         /// </summary>
         public ExcelAddress OffsetBy(int columns, int rows)
         {
-            bool block = !string.IsNullOrEmpty(Column2) || !string.IsNullOrEmpty(Row2);
             return new ExcelAddress(Book, Sheet, ColNumToDisplay(ColumnNum + columns), RowNumToDisplay(RowNum + rows),
-                                    block ? ColNumToDisplay(Column2Num + columns) : "",
-                                    block ? RowNumToDisplay(Row2Num + rows) : "");
+                                    IsBlock ? ColNumToDisplay(Column2Num + columns) : "",
+                                    IsBlock ? RowNumToDisplay(Row2Num + rows) : "");
         }
 
         /// <summary>
@@ -154,7 +158,7 @@ namespace Talrotro.Util
         {
             var dollar = absolute ? "$" : "";
             var local = dollar + Column + dollar + Row;
-            if (!string.IsNullOrEmpty(Column2) || !string.IsNullOrEmpty(Row2))
+            if (IsBlock)
                 local += ":" + dollar + ColNumToDisplay(Column2Num) + dollar + RowNumToDisplay(Row2Num);
             if (!external || Sheet.Length == 0)
                 return local;
