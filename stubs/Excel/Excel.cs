@@ -17,7 +17,6 @@ namespace Microsoft.Office.Interop.Excel
     public delegate void AppEvents_WorkbookBeforeCloseEventHandler(Workbook Wb, ref bool Cancel);
     public delegate void AppEvents_WorkbookActivateEventHandler(Workbook Wb);
     public delegate void AppEvents_SheetActivateEventHandler(object Sh);
-    public delegate void AppEvents_SheetDeactivateEventHandler(object Sh);
     public delegate void AppEvents_SheetSelectionChangeEventHandler(object Sh, Range Target);
 
     public interface AppEvents_Event
@@ -25,7 +24,6 @@ namespace Microsoft.Office.Interop.Excel
         event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
         event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
         event AppEvents_SheetActivateEventHandler SheetActivate;
-        event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
         event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
     }
 
@@ -94,11 +92,6 @@ namespace Microsoft.Office.Interop.Excel
         object RefersTo { get; }
     }
 
-    public interface Comment
-    {
-        string Text(object Text = null, object Start = null, object Overwrite = null);
-    }
-
     public interface Range : IEnumerable
     {
         int Count { get; }
@@ -111,10 +104,7 @@ namespace Microsoft.Office.Interop.Excel
         Worksheet Worksheet { get; }
         object FormulaLocal { get; set; }
         object Formula { get; set; }
-        object Value2 { get; set; }
         object Name { get; set; }
-        Comment Comment { get; }
-        Comment AddComment(object Text = null);
         object this[object RowIndex, object ColumnIndex] { get; }
         string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, object ReferenceStyle = null,
             object External = null, object RelativeTo = null);
@@ -225,7 +215,6 @@ namespace Microsoft.Office.Interop.Excel
         public event AppEvents_WorkbookBeforeCloseEventHandler WorkbookBeforeClose;
         public event AppEvents_WorkbookActivateEventHandler WorkbookActivate;
         public event AppEvents_SheetActivateEventHandler SheetActivate;
-        public event AppEvents_SheetDeactivateEventHandler SheetDeactivate;
         public event AppEvents_SheetSelectionChangeEventHandler SheetSelectionChange;
 
         public int Hwnd { get; set; }
@@ -332,7 +321,6 @@ namespace Microsoft.Office.Interop.Excel
             return cancel;
         }
         internal void OnSheetActivate(WorksheetClass ws) => SheetActivate?.Invoke(ws);
-        internal void OnSheetDeactivate(WorksheetClass ws) => SheetDeactivate?.Invoke(ws);
         internal void OnSheetSelectionChange(WorksheetClass ws, Range target) => SheetSelectionChange?.Invoke(ws, target);
     }
 
@@ -464,7 +452,6 @@ namespace Microsoft.Office.Interop.Excel
             var previous = WorkbookObject.ActiveSheetObject;
             if (WorkbookObject.App.ActiveWorkbookObject != WorkbookObject) WorkbookObject.Activate();
             if (previous == this) return;
-            if (previous != null) WorkbookObject.App.OnSheetDeactivate(previous);
             WorkbookObject.ActiveSheetObject = this;
             WorkbookObject.App.OnSheetActivate(this);
         }
@@ -567,12 +554,6 @@ namespace Microsoft.Office.Interop.Excel
 
         public object FormulaLocal { get => Formula; set => Formula = value; }
 
-        public object Value2
-        {
-            get => Each(c => c.Value);
-            set { foreach (var k in Keys) { var cell = SheetObject.GetCell(k.Item1, k.Item2, true); cell.Formula = Convert.ToString(value) ?? ""; SetConstant(cell, value); } }
-        }
-
         private static void SetConstant(Cell cell, object value)
         {
             double number;
@@ -608,12 +589,9 @@ namespace Microsoft.Office.Interop.Excel
             set => SheetObject.WorkbookObject.Names.Add(value, "=" + get_Address(External: true));
         }
 
-        public Comment Comment => FirstCell(false)?.Comment == null ? null : new CommentClass(FirstCell(false));
-        public Comment AddComment(object Text = null)
+        internal void AddComment(object text)
         {
-            var cell = FirstCell(true);
-            cell.Comment = Convert.ToString(Text) ?? "";
-            return new CommentClass(cell);
+            FirstCell(true).Comment = Convert.ToString(text) ?? "";
         }
 
         public void Select()
@@ -668,16 +646,5 @@ namespace Microsoft.Office.Interop.Excel
         public string Name { get; set; }
         public object RefersTo { get; }
         internal RangeClass Range => (RangeClass)_workbook.App.get_Range(Convert.ToString(RefersTo).TrimStart('='), null);
-    }
-
-    public class CommentClass : Comment
-    {
-        private readonly Cell _cell;
-        internal CommentClass(Cell cell) { _cell = cell; }
-        public string Text(object Text = null, object Start = null, object Overwrite = null)
-        {
-            if (Text != null) _cell.Comment = Convert.ToString(Text);
-            return _cell.Comment;
-        }
     }
 }
