@@ -128,7 +128,7 @@ namespace Microsoft.Office.Interop.Excel
             Row1 = Math.Min(row1, row2); Col1 = Math.Min(col1, col2);
             Row2 = Math.Max(row1, row2); Col2 = Math.Max(col1, col2);
         }
-        public bool Contains(int row, int col) => row >= Row1 && row <= Row2 && col >= Col1 && col <= Col2;
+        public bool Overlaps(Block other) => Row1 <= other.Row2 && other.Row1 <= Row2 && Col1 <= other.Col2 && other.Col1 <= Col2;
         public int Count => (Row2 - Row1 + 1) * (Col2 - Col1 + 1);
     }
 
@@ -388,7 +388,7 @@ namespace Microsoft.Office.Interop.Excel
             foreach (var ws in SheetsObject.Items)
                 foreach (var cell in ws.Cells.OrderBy(c => c.Key.Item2).ThenBy(c => c.Key.Item1))
                     if (A1References.In(cell.Value.Formula).Any(r => ws.Resolve(r.Book, r.Sheet) == range.SheetObject
-                            && range.Blocks.Any(b => b.Row1 <= r.Block.Row2 && r.Block.Row1 <= b.Row2 && b.Col1 <= r.Block.Col2 && r.Block.Col1 <= b.Col2)))
+                            && range.Blocks.Any(b => b.Overlaps(r.Block))))
                         yield return new RangeClass(ws, new Block(cell.Key.Item1, cell.Key.Item2, cell.Key.Item1, cell.Key.Item2));
         }
     }
