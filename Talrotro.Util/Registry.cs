@@ -119,5 +119,30 @@ namespace Talrotro.Util
         {
             get { return Flag("ConfigMigration"); }
         }
+
+        /// <summary>Formulas keep their case, and optional arguments go through the refactored parser.</summary>
+        public static bool IsEnabledForLowerCaseDTV2 { get { return Flag("LowerCaseDTV2"); } }
+
+        /// <summary>The transparency field file is the legacy FundamentalFieldsDB.xml.</summary>
+        public static bool IsEnabledForLegacyDTFieldsFile { get { return Flag("LegacyDTFieldsFile"); } }
+
+        /// <summary>The expected value is sent rounded to two decimals.</summary>
+        public static bool IsEnabledDTExpectedValueRounding { get { return Flag("DTExpectedValueRounding"); } }
+
+        /// <summary>A cell whose value is not a number has no transparency.</summary>
+        public static bool IsDisabledStringValueTransparency { get { return Flag("DisableStringValueTransparency"); } }
+
+        /// <summary>An override whose key and value are both references keeps the key's tokens.</summary>
+        public static bool IsEnabledForDrqs38361029Fix { get { return Flag("Drqs38361029Fix"); } }
+
+        /// <summary>Quoted "+" and "-" parts are dropped when concatenated arguments are joined.</summary>
+        public static bool IsDisabledSignPrefix { get { return Flag("DisableSignPrefix"); } }
+
+        /// <summary>A BDH without periodicity arguments takes its periodicity from the start date.</summary>
+        public static bool IsEnabledForInferNewStyleDatesPeriodicity { get { return Flag("InferNewStyleDatesPeriodicity"); } }
+
+        /// <summary>A BDH may have only a start date, which is then its end date too.</summary>
+        public static readonly PersistentSettingRegistry<bool> IsEnabledForSingleDate =
+            new PersistentSettingRegistry<bool>(new TalrotroRegistryKey<HKeyCurrentUser>("Office Tools\\Settings", readOnly: true), "SingleDate", false);
     }
 }

@@ -86,7 +86,7 @@ namespace Talrotro.OfficeTools.Transparency
                 }
 
                 //Handle the case where the field name contains multiple spaces in between words
-                string[] tokens = fieldName.ToUpper().Trim().Split(' ');
+                string[] tokens = fieldName.ToUpper().Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (tokens.Length > 0)
                 {
@@ -1249,7 +1249,7 @@ namespace Talrotro.OfficeTools.Transparency
             }
 
             //Handle the case where the mnemonic contains multiple spaces in between words
-            string[] tokens = mnemonic.ToUpper().Trim().Split(' ');
+            string[] tokens = mnemonic.ToUpper().Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
 
             if (tokens.Length > 0)
             {

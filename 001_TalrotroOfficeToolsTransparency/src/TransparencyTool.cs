@@ -225,8 +225,16 @@ namespace Talrotro.OfficeTools.Transparency
             this.Location = new Point(crect.Right, crect.Top);
         }
 
+		/// <summary>
+		/// Without the field file no formula's field can be resolved, so every request would end as
+		/// not available; its absence is logged.
+		/// </summary>
 		private void TransparencyDataBaseVerifier()
 		{
+			if (!File.Exists(Path.Combine(_fundamentalDBpath, DATABASE_NAME)))
+			{
+				LOGGER.Warn("Transparency field file {0} not found in {1}", DATABASE_NAME, _fundamentalDBpath);
+			}
 		}
 
         /// <summary>

@@ -72,6 +72,7 @@ namespace Microsoft.Office.Interop.Excel
     {
         string Name { get; set; }
         Range get_Range(object Cell1, object Cell2);
+        object Evaluate(object Name);
     }
 
     public interface Areas : IEnumerable
@@ -101,9 +102,11 @@ namespace Microsoft.Office.Interop.Excel
         int Row { get; }
         Areas Areas { get; }
         Range DirectPrecedents { get; }
+        Range CurrentRegion { get; }
         Worksheet Worksheet { get; }
         object FormulaLocal { get; set; }
         object Formula { get; set; }
+        object Text { get; }
         object Name { get; set; }
         object this[object RowIndex, object ColumnIndex] { get; }
         string get_Address(object RowAbsolute = null, object ColumnAbsolute = null, object ReferenceStyle = null,
@@ -456,6 +459,29 @@ namespace Microsoft.Office.Interop.Excel
             WorkbookObject.App.OnSheetActivate(this);
         }
 
+        /// <summary>
+        /// Evaluates a reference or a defined name (a Range), a string literal or a number; any other
+        /// expression gives Excel's #NAME? error value, which this stand-in does not compute.
+        /// </summary>
+        public object Evaluate(object Name)
+        {
+            var text = Convert.ToString(Name).Trim().TrimStart('=').Trim();
+            double number;
+            if (text.Length > 1 && text[0] == '"' && text[text.Length - 1] == '"')
+                return text.Substring(1, text.Length - 2).Replace("\"\"", "\"");
+            if (double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
+                return number;
+            string book, sheet; Block block;
+            if (A1.TryParse(text, out book, out sheet, out block))
+            {
+                var target = Resolve(book, sheet);
+                if (target != null) return new RangeClass(target, block);
+            }
+            else if (WorkbookObject.App.FindName(text) != null)
+                return WorkbookObject.App.FindName(text).Range;
+            return -2146826259;
+        }
+
         internal Cell GetCell(int row, int col, bool create)
         {
             Cell cell;
@@ -524,6 +550,27 @@ namespace Microsoft.Office.Interop.Excel
                     .Select(r => r.Block).ToList();
                 if (found.Count == 0) throw new COMException("No cells were found.", unchecked((int)0x800A03EC));
                 return new RangeClass(SheetObject, found, null);
+            }
+        }
+
+        /// <summary>The range grown, as Excel's, until a blank row and column surround it.</summary>
+        public Range CurrentRegion
+        {
+            get
+            {
+                var b = First;
+                Func<int, int, bool> filled = (r, c) => r >= 1 && c >= 1 && SheetObject.GetCell(r, c, false) is Cell cell && (cell.Formula.Length > 0 || cell.Text.Length > 0);
+                for (bool grown = true; grown;)
+                {
+                    grown = false;
+                    for (int c = b.Col1 - 1; c <= b.Col2 + 1 && !grown; c++)
+                        if (filled(b.Row1 - 1, c)) { b.Row1--; grown = true; }
+                        else if (filled(b.Row2 + 1, c)) { b.Row2++; grown = true; }
+                    for (int r = b.Row1 - 1; r <= b.Row2 + 1 && !grown; r++)
+                        if (filled(r, b.Col1 - 1)) { b.Col1--; grown = true; }
+                        else if (filled(r, b.Col2 + 1)) { b.Col2++; grown = true; }
+                }
+                return new RangeClass(SheetObject, b);
             }
         }
 

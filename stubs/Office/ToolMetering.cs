@@ -21,5 +21,16 @@ namespace Talrotro.Util
     public static class ToolMetering
     {
         public static void MeterPowerToolsFeature(string featureName) => ApiV3DataAdaptor.Metering.MeteringLog.Send(featureName);
+
+        public static void SendBevoEvent(string feature, System.Guid eventId, bool isUserAction, string action, string details) =>
+            ApiV3DataAdaptor.Metering.MeteringLog.Send(feature + ":" + action + (details.Length > 0 ? ":" + details : ""));
+
+        public static void SendMeteringTail(params KeyValuePair<string, string>[] tail)
+        {
+            foreach (var pair in tail) ApiV3DataAdaptor.Metering.MeteringLog.Send(pair.Key + "=" + pair.Value);
+        }
+
+        public static void SendMeteringTailAsync(string tail) =>
+            System.Threading.Tasks.Task.Run(() => ApiV3DataAdaptor.Metering.MeteringLog.Send(tail));
     }
 }

@@ -10,12 +10,13 @@ using Talrotro.OfficeTools.Infrastructure.UI.Contracts;
 using Talrotro.Util;
 using Talrotro.Util.ServiceAdapters;
 using Xunit;
-using Excel = Microsoft.Office.Interop.Excel;
 using PowerPoint = Microsoft.Office.Interop.PowerPoint;
 using Word = Microsoft.Office.Interop.Word;
 
 namespace Talrotro.OfficeTools.Tests
 {
+    using Excel = Microsoft.Office.Interop.Excel;
+
     public class OfficeComponentTests : IClassFixture<TestHost>
     {
         private static bool IsDisposed(IOfficeComponent component) =>

@@ -14,7 +14,7 @@ using Xunit;
 namespace Talrotro.OfficeTools.Tests
 {
     /// <summary>
-    /// Does the installer's part once: the shipped bootstrapper.config, with the test's own
+    /// Does the installer's part once: the shipped bootstrapper.config and field file, with the test's own
     /// registrations added, in a folder that the "Path Name" setting points at. A class fixture, so
     /// that this is done before a test method touches the Bootstrapper.
     /// </summary>
@@ -34,6 +34,7 @@ namespace Talrotro.OfficeTools.Tests
                 new XElement("Registration", new XAttribute("RegisterType", "No.Such.Type, No.Such.Assembly"), new XAttribute("Type", "No.Such.Type, No.Such.Assembly")));
             config.Root.Add(new XElement("Initializers", new XElement("Initializer", new XAttribute("Type", typeof(Initializer).FullName + tests))));
             config.Save(Path.Combine(ConfigDirectory, "bootstrapper.config"));
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FundamentalFieldsDB2.xml"), Path.Combine(ConfigDirectory, "FundamentalFieldsDB2.xml"));
             RegistrySettings.CurrentPathName.Value = ConfigDirectory;
         }
 
