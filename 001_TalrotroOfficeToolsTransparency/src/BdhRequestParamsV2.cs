@@ -653,14 +653,14 @@ namespace Talrotro.OfficeTools.Transparency
         }
 
         /// <summary>
-        /// When optional arguments exist, a missing or unrecognised code gives MostRecent. The
-        /// result is null only when the formula has no optional arguments.
+        /// A missing or unrecognised code gives MostRecent, also when the formula has no optional
+        /// arguments.
         /// </summary>
         private string GetFilingStatus()
         {
             string filingStatus = string.Empty;
             if (_arguments == null)
-                return null;
+                return FilingStatusType.MostRecent.ToString();
 
             if (_arguments.TryGetValue("FILING_STATUS", out filingStatus))
             {

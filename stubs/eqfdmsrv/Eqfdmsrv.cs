@@ -84,8 +84,8 @@ namespace eqfdmsrv
         }
 
         /// <summary>
-        /// The component tree of the figure that the request selects: by fiscal year and period when
-        /// both are given, otherwise the period that lies offsetFromCurrent periods back from the
+        /// The component tree of the figure that the request selects: by fiscal year and period (its
+        /// name, such as Q3, or its service code, such as 3000) when both are given, otherwise the period that lies offsetFromCurrent periods back from the
         /// latest one of the periodicity between the start and end dates.
         /// </summary>
         public GetTransparencyResponse getTransparency(GetTransparencyRequest request, out ErrorInfoResponse error)
@@ -94,7 +94,8 @@ namespace eqfdmsrv
             XElement figure;
             if (!string.IsNullOrEmpty(request.fiscalYear) && !string.IsNullOrEmpty(request.fiscalPeriod))
             {
-                figure = figures.FirstOrDefault(f => (string)f.Attribute("fiscalYear") == request.fiscalYear && (string)f.Attribute("fiscalPeriod") == request.fiscalPeriod);
+                figure = figures.FirstOrDefault(f => (string)f.Attribute("fiscalYear") == request.fiscalYear
+                    && (request.fiscalPeriod == (string)f.Attribute("periodCode") || Same(request.fiscalPeriod, (string)f.Attribute("fiscalPeriod"))));
             }
             else
             {
@@ -125,11 +126,11 @@ namespace eqfdmsrv
             return field?.Value;
         }
 
-        /// <summary>The notes of a security's period, or null with an error when it has none.</summary>
+        /// <summary>The notes of a security's period (by its service code), or null with an error when it has none.</summary>
         public string getNotes(string security, string fiscalYear, string fiscalPeriod, out ErrorInfoResponse error)
         {
             var notes = _data.Elements("notes").FirstOrDefault(n => Same((string)n.Attribute("security"), security)
-                && (string)n.Attribute("fiscalYear") == fiscalYear && (string)n.Attribute("fiscalPeriod") == fiscalPeriod);
+                && (string)n.Attribute("fiscalYear") == fiscalYear && (string)n.Attribute("periodCode") == fiscalPeriod);
             error = notes == null ? new ErrorInfoResponse { ErrorCode = NotFound, ErrorMessage = "No notes for " + security + " " + fiscalYear + "/" + fiscalPeriod } : null;
             return notes?.Value;
         }
