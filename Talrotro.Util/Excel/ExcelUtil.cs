@@ -25,6 +25,8 @@ namespace Talrotro.Util.Excel
     /// </summary>
     public static class ExcelUtilVba
     {
+        private const double MaxDateSerial = 2958466;
+
 
         /// <summary>
         /// For a cell that holds a data formula, or a value that such a formula wrote around it:
@@ -64,9 +66,11 @@ namespace Talrotro.Util.Excel
             return result is string || result is DateTime ? result : null;
         }
 
-        /// <summary>The date of an Excel date serial number, as yyyyMMdd.</summary>
+        /// <summary>The date of an Excel date serial number, as yyyyMMdd; null, as Excel's error, past 31 December 9999.</summary>
         public static object ConvertToDate(Application app, double serial)
         {
+            if (serial < 0 || serial >= MaxDateSerial)
+                return null;
             return DateTime.FromOADate(serial).ToString("yyyyMMdd", CultureInfo.InvariantCulture);
         }
 

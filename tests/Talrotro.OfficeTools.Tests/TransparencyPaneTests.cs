@@ -37,6 +37,33 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Equal("Revenue" + Environment.NewLine + "Total sales and other operating revenue, net of returns & allowances.", Text("textBoxFieldDescription"));
         }
 
+        [Fact]
+        public void BdpCellShowsTheLatestFigure()
+        {
+            Fill("C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
+            tool.Show();
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
+
+            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
+            WaitFor(() => Text("textBoxFieldDescription").StartsWith("Revenue"));
+        }
+
+        [Fact]
+        public void EmptyCellAndUnknownFigureShowNotAvailableWithoutStaleText()
+        {
+            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
+            Fill("D2", "=BDH(\"IBM US Equity\",\"NET_INCOME\",\"20150101\",\"20150331\")", 2300);
+            tool.Show();
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
+            WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended"));
+
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$9");
+            WaitFor(() => new[] { Tree().Nodes[0].Text, Text("textBoxFieldDescription"), Text("textBoxPeriodNotes") }.All(t => t == TransparencyAdapter.NOT_AVAILABLE));
+
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$D$2");
+            WaitFor(() => Tree().Nodes[0].Text == TransparencyAdapter.NOT_AVAILABLE && Text("textBoxFieldDescription").StartsWith("Net Income"));
+        }
+
         private void Fill(string cell, string formula, object value)
         {
             var range = (RangeClass)excel.get_Range(cell, null);
