@@ -34,18 +34,25 @@ namespace Talrotro.OfficeTools.DataModel
     {
         protected const int Success = 0;
         protected const int Failure = 1;
+        private readonly Action<ErrorInfoResponse> _onError;
         private EqfdmServiceClient _client;
+
+        protected EqfdmRequest(Action<ErrorInfoResponse> onError)
+        {
+            _onError = onError;
+        }
 
         protected EqfdmServiceClient Client
         {
             get { return _client ?? (_client = new EqfdmServiceClient()); }
         }
 
-        protected static int Report(ErrorInfoResponse error, Action<ErrorInfoResponse> onError)
+        /// <summary>0 without an error; otherwise the error goes to the handler given, or else to the one of construction.</summary>
+        protected int Report(ErrorInfoResponse error, Action<ErrorInfoResponse> onError = null)
         {
             if (error == null)
                 return Success;
-            onError?.Invoke(error);
+            (onError ?? _onError)?.Invoke(error);
             return Failure;
         }
 
@@ -58,6 +65,10 @@ namespace Talrotro.OfficeTools.DataModel
 
     public class EqfdmTransparencyRequest : EqfdmRequest, ITransparencyRequest
     {
+        public EqfdmTransparencyRequest() : base(null)
+        {
+        }
+
         public int Execute(Security security, string fieldId, string fiscalYear, string fiscalPeriod, string fiscalPeriodRaw,
                            string expectedValue, string periodicity, CalendarTypeXSD calendarType, string startDate, string endDate,
                            int offsetFromCurrent, ParentConsolidatedChoice consolidation, FilingStatusType filingStatus, string currency,
@@ -79,11 +90,8 @@ namespace Talrotro.OfficeTools.DataModel
 
     public class EqfdmFieldDescriptionRequest : EqfdmRequest, IFieldDescriptionRequest
     {
-        private readonly Action<ErrorInfoResponse> _onError;
-
-        public EqfdmFieldDescriptionRequest(Action<ErrorInfoResponse> onError)
+        public EqfdmFieldDescriptionRequest(Action<ErrorInfoResponse> onError) : base(onError)
         {
-            _onError = onError;
         }
 
         public int Execute(Security security, string templateLevel, int templateId, string currency, string filingStatus, string consolidation,
@@ -91,17 +99,14 @@ namespace Talrotro.OfficeTools.DataModel
         {
             ErrorInfoResponse error;
             fieldDescription = Client.getFieldInformation(security.Ticker, fieldId, out error);
-            return Report(error, _onError);
+            return Report(error);
         }
     }
 
     public class EqfdmTransparencyPeriodNotesRequest : EqfdmRequest, ITransparencyPeriodNotesRequest
     {
-        private readonly Action<ErrorInfoResponse> _onError;
-
-        public EqfdmTransparencyPeriodNotesRequest(Action<ErrorInfoResponse> onError)
+        public EqfdmTransparencyPeriodNotesRequest(Action<ErrorInfoResponse> onError) : base(onError)
         {
-            _onError = onError;
         }
 
         public int Execute(Security security, string templateLevel, int templateId, string currency, string filingStatus, string consolidation,
@@ -109,7 +114,7 @@ namespace Talrotro.OfficeTools.DataModel
         {
             ErrorInfoResponse error;
             periodNotes = Client.getNotes(security.Ticker, fiscalYear, fiscalPeriod, out error);
-            return Report(error, _onError);
+            return Report(error);
         }
     }
 }

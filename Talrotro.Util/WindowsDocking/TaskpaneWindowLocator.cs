@@ -32,7 +32,6 @@ namespace Talrotro.OfficeTools.WindowsDocking
         private const string GridClass = "EXCEL7";
         private const string ScrollBarClass = "ScrollBar";
 
-        private readonly double _excelVersion;
         private readonly IntPtr _ownerHwnd;
         private readonly IntPtr _toolHwnd;
         private readonly Size _size;
@@ -41,7 +40,6 @@ namespace Talrotro.OfficeTools.WindowsDocking
 
         public TaskpaneWindowLocator(double excelVersion, IntPtr ownerHwnd, IntPtr toolHwnd, Size size, int height, int width)
         {
-            _excelVersion = excelVersion;
             _ownerHwnd = ownerHwnd;
             _toolHwnd = toolHwnd;
             _size = new Size(width, height);

@@ -477,9 +477,8 @@ namespace Microsoft.Office.Interop.Excel
                 var target = Resolve(book, sheet);
                 if (target != null) return new RangeClass(target, block);
             }
-            else if (WorkbookObject.App.FindName(text) != null)
-                return WorkbookObject.App.FindName(text).Range;
-            return -2146826259;
+            var named = WorkbookObject.App.FindName(text);
+            return named != null ? named.Range : (object)(-2146826259);
         }
 
         internal Cell GetCell(int row, int col, bool create)
