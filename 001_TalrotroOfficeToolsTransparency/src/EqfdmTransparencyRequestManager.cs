@@ -138,12 +138,12 @@ namespace Talrotro.OfficeTools.Transparency
 		                                                  !string.IsNullOrEmpty(requestParams.Consolidation) ?
 		                                                  (ParentConsolidatedChoice)Enum.Parse(typeof(ParentConsolidatedChoice), requestParams.Consolidation) :
 		                                                  ParentConsolidatedChoice.UltimateConsolidatedParent,
-							                                          hasResultsOverflowed);
+							                                          !string.IsNullOrEmpty(requestParams.Consolidation));
 
 							ITransparencyItem transparencyItem =
 								parser.Parse(transparencyResponse, transparencyUriGenerator);
 
-							// The event is raised only when the tree has a node. It reports that
+							// Here the event is raised only when the tree has a node. It reports that
 							// node's fiscal year and period, not the requested ones.
 							if (transparencyResponse.transparencyTreeData != null && transparencyResponse.transparencyTreeData.Length > 0)
 							{
@@ -186,6 +186,9 @@ namespace Talrotro.OfficeTools.Transparency
 			if (!isResponseValid)
 			{
 				RenderNotAvailable();
+				// The period notes follow this cell too, for the requested period, so the previous
+				// cell's notes are not left.
+				RequestCompleted?.Invoke(this, new TransparencyCompletionRequestEventArg(requestParams));
 			}
 
             // Invoke blocks this thread until the UI thread has processed completion, so

@@ -98,7 +98,9 @@ namespace Talrotro.OfficeTools.Transparency
         public string FieldId { get { return fieldId; } }
 
         public string FiscalYear { get { return fiscalYear; } set { fiscalYear = value; } }
-        public string FiscalPeriod { get { return fiscalPeriod; } set { fiscalPeriod = value; } }
+        // The service hands back the period's name; it is kept as its code, as ReadFiscalPeriod
+        // and the BDH and BDP requests keep it.
+        public string FiscalPeriod { get { return fiscalPeriod; } set { fiscalPeriod = TransparencyRequestUtils.ConvertToPeriodCode(value, FilingStatus); } }
         public string FiscalPeriodRaw { get { return fiscalPeriodRaw; } set { fiscalPeriodRaw = value; } }
 
         public Security SecurityTyped { get { return security; } }
@@ -220,7 +222,10 @@ namespace Talrotro.OfficeTools.Transparency
                 // periodicity, calendar type and both dates stay null.
                 if (TransparencyRequestData != null)
                 {
-                    this.stringCalendarType = TransparencyRequestData.CalendarType;
+                    // The table names the calendar Fiscal, Calendar or Actual; the service takes the
+                    // calendar types that BdhRequestParamsV2 sends for the F, C and A codes.
+                    this.stringCalendarType = (TransparencyRequestData.CalendarType == "Calendar" ? eqfdmsrv.CalendarTypeXSD.CALENDAR_YEAR
+                        : TransparencyRequestData.CalendarType == "Actual" ? eqfdmsrv.CalendarTypeXSD.ANNUAL_YEAR : eqfdmsrv.CalendarTypeXSD.FISCAL_YEAR).ToString();
                     this.periodicity = TransparencyRequestData.Periodicity;
                     // Start and end are the same "PeriodString year" text, so the request covers a
                     // single period.
@@ -355,14 +360,15 @@ namespace Talrotro.OfficeTools.Transparency
                         startingAddress = startingAddress.OffsetBy(0, fundHelper.FundamentalsOffset);
 
                         ExcelAddress reportRegion = reader.GetCurrentRegion(startingAddress);
-                        // The horizontal scan always starts beside the first vertical report only.
-                        // Error reports leave one more blank column (4) than normal ones (3).
+                        // The horizontal scan always starts beside the first vertical report only,
+                        // its width plus the gap along. Error reports leave one more blank column (4)
+                        // than normal ones (3).
                         if (hrzRptsStartingAddress == null)
                         {
                             if (fundHelper.IsErrorReport)
-                                hrzRptsStartingAddress = startingAddress.OffsetBy(reportRegion.Column2Num + 1 + ERROR_REPORT_SPACE, -fundHelper.FundamentalsOffset);
+                                hrzRptsStartingAddress = startingAddress.OffsetBy(reportRegion.Column2Num + 1 - reportRegion.ColumnNum + ERROR_REPORT_SPACE, -fundHelper.FundamentalsOffset);
                             else
-                                hrzRptsStartingAddress = startingAddress.OffsetBy(reportRegion.Column2Num + 1 + REPORT_SPACE, -fundHelper.FundamentalsOffset);
+                                hrzRptsStartingAddress = startingAddress.OffsetBy(reportRegion.Column2Num + 1 - reportRegion.ColumnNum + REPORT_SPACE, -fundHelper.FundamentalsOffset);
 
                         }
                         // The +1 terms cancel, leaving the row span. For rows 5 to 20 this gives

@@ -34,14 +34,14 @@ namespace Talrotro.OfficeTools.Transparency
         {
             this.baseUri = baseUri;
             // When consolidation is not applicable the flag is empty. When applicable but the
-            // choice is neither Consolidated nor Parent, it stays null.
+            // choice is neither Consolidated nor Parent (or a BDH's NotConsolidated), it stays null.
             if (isConsolidationLevelApplicable)
             {
                 if (consolidation == ParentConsolidatedChoice.Consolidated)
                 {
                     consolidationString = "Y";
                 }
-                else if (consolidation == ParentConsolidatedChoice.Parent)
+                else if (consolidation == ParentConsolidatedChoice.Parent || consolidation == ParentConsolidatedChoice.NotConsolidated)
                 {
                     consolidationString = "N";
                 }

@@ -22,7 +22,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void BdhCellShowsItsFiguresTreeDescriptionAndPeriodNotes()
         {
-            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\",\"cols=1;rows=2\")", 19590);
+            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\",\"EQY_CONSOLIDATED=N\",\"cols=1;rows=2\")", 19590);
             Fill("B3", "", 20813);
 
             tool.Show();
@@ -34,34 +34,85 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Equal(new[] { "Services", "Products" }, root.Nodes.Cast<TreeListNode>().Select(n => n.Text));
             Assert.Equal("+ 7,590.00", root.Nodes[1].SubItems[0].Text);
             Assert.Equal("Services + Products", Text("labelAlgorithm"));
+            Assert.Contains("documentId=DOC1501&fyear=2015&fperd=Q1&nested&clo=N", ((ITransparencyItem)root.Tag).Document.OriginalString);
             Assert.Equal("Revenue" + Environment.NewLine + "Total sales and other operating revenue, net of returns & allowances.", Text("textBoxFieldDescription"));
         }
 
         [Fact]
-        public void BdpCellShowsTheLatestFigure()
+        public void BdpCellShowsTheLatestFigureAndWithAFilingStatusItsNotes()
         {
             Fill("C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
+            Fill("C3", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\",\"FILING_STATUS=MR\")", 81741);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
 
             WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
             WaitFor(() => Text("textBoxFieldDescription").StartsWith("Revenue"));
+
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$3");
+            WaitFor(() => Text("textBoxPeriodNotes") == "Fiscal year ended 31 December 2015.");
         }
 
         [Fact]
-        public void EmptyCellAndUnknownFigureShowNotAvailableWithoutStaleText()
+        public void BdhEmbeddedInAnotherFormulaIsTraced()
+        {
+            Fill("B2", "=IFERROR(BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\")*1,0)", 20813);
+            tool.Show();
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
+
+            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
+        }
+
+        [Fact]
+        public void ALaterCellReplacesTheOneStillRequested()
         {
             Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
-            Fill("D2", "=BDH(\"IBM US Equity\",\"NET_INCOME\",\"20150101\",\"20150331\")", 2300);
+            Fill("C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
+            tool.Show();
+            // The first request waits on this thread to draw, so the second comes while it runs.
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
+
+            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
+            var watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 1000)
+                System.Windows.Forms.Application.DoEvents();
+            Assert.Equal("81,741.00", Tree().Nodes[0].SubItems[0].Text);
+        }
+
+        [Fact]
+        public void FaTemplateCellIsReadThroughItsMarkerSheet()
+        {
+            ((Worksheet)excel.ActiveWorkbook.Worksheets.Add()).Name = "Sheet1_m";
+            // The report's header rows from B5, its year and period headers, and the figure at C10; the
+            // marker sheet holds "template|columns back to the field id|rows up to the year" at C10.
+            Fill("B5", "", "Security"); Fill("C5", "", "IBM US Equity");
+            Fill("B6", "", "Template"); Fill("C6", "", "1042");
+            Fill("B7", "", "Calendar"); Fill("C7", "", "Fiscal");
+            Fill("C8", "", "2015"); Fill("C9", "", "Q2"); Fill("C10", "", 20813);
+            Fill("Sheet1_m!B7", "", "3"); Fill("Sheet1_m!C8", "", "2015"); Fill("Sheet1_m!C9", "", "Q2");
+            Fill("Sheet1_m!B10", "", "10001"); Fill("Sheet1_m!C10", "", "1042|1|2");
+            tool.Show();
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$10");
+
+            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
+            WaitFor(() => Text("textBoxPeriodNotes") == "Quarter ended 30 June 2015.");
+        }
+
+        [Fact]
+        public void UnknownFigureAndEmptyCellShowNotAvailableWithoutStaleText()
+        {
+            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
+            Fill("D2", "=BDH(\"XYZ US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 2300);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
             WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended"));
 
+            tool.NpActivateAction(excel, "[Book1]Sheet1!$D$2");
+            WaitFor(() => Tree().Nodes[0].Text == TransparencyAdapter.NOT_AVAILABLE && Text("textBoxPeriodNotes") == TransparencyAdapter.NOT_AVAILABLE);
+
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$9");
             WaitFor(() => new[] { Tree().Nodes[0].Text, Text("textBoxFieldDescription"), Text("textBoxPeriodNotes") }.All(t => t == TransparencyAdapter.NOT_AVAILABLE));
-
-            tool.NpActivateAction(excel, "[Book1]Sheet1!$D$2");
-            WaitFor(() => Tree().Nodes[0].Text == TransparencyAdapter.NOT_AVAILABLE && Text("textBoxFieldDescription").StartsWith("Net Income"));
         }
 
         private void Fill(string cell, string formula, object value)

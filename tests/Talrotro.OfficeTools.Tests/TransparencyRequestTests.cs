@@ -117,6 +117,29 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Equal(2, fromText.OffsetFromCurrent);
         }
 
+        [Fact]
+        public void WorksheetRefreshReadsTheStackedReportsThenTheOnesBeside()
+        {
+            var excel = TestHost.Excel();
+            // Each report: its header rows, a blank row, then its data; three blank rows or columns apart.
+            foreach (var report in new[] { "A1 IBM 1042 A4:C5", "A9 MSFT 1043 A12:C12", "G1 AAPL 1044 G4:H4" })
+            {
+                var parts = report.Split(' ');
+                var start = new ExcelAddress("[Book1]Sheet1!" + parts[0]);
+                Fill(excel, start.LocalAddress, "", "Security"); Fill(excel, start.OffsetBy(1, 0).LocalAddress, "", parts[1] + " US Equity");
+                Fill(excel, start.OffsetBy(0, 1).LocalAddress, "", "Template"); Fill(excel, start.OffsetBy(1, 1).LocalAddress, "", parts[2]);
+                foreach (RangeClass cell in excel.get_Range(parts[3], null))
+                    cell.SetCalculatedValue(1);
+            }
+
+            var refresh = new RequestParams(new ExcelAddress("[Book1]Sheet1!$A$1"), null, new ReportReaderExcel(excel, 3, 1));
+
+            Assert.True(refresh.IsValid);
+            Assert.Equal(new[] { "1042 IBM US Equity", "1043 MSFT US Equity", "1044 AAPL US Equity" },
+                refresh.RefreshRequestParamsItems.ConvertAll(r => r.templateId + " " + r.security.Ticker));
+            Assert.Equal(DataModel.FundamentalsLayoutOptionsModel.ReportDir.Horizontal, refresh.LayoutDirection);
+        }
+
         private static void Fill(ApplicationClass excel, string cell, string formula, object value)
         {
             var range = (RangeClass)excel.get_Range(cell, null);
