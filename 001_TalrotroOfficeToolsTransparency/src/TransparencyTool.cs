@@ -122,8 +122,7 @@ namespace Talrotro.OfficeTools.Transparency
 		public TransparencyTool(IClient client, IntPtr owner, string toolID)
 			: base(client, owner, toolID)
 		{
-			InitializeConfiguration();
-            _dataTransparencyFactory = new DataTransparencyFactory(this, EvaluateCellReference, this.transparencyRequestManager_RequestCompleted);
+			Initialize();
 			_isSmartClient = false;
 		}
 

@@ -54,6 +54,16 @@ namespace Talrotro.OfficeTools.Tests
             return excel;
         }
 
+        /// <summary>Lets the pane take the results that its request threads hand to it.</summary>
+        public static void WaitFor(Func<bool> done)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 10000)
+                System.Windows.Forms.Application.DoEvents();
+            System.Windows.Forms.Application.DoEvents();
+            Assert.True(done());
+        }
+
         public class Configured
         {
             public int Count { get; set; }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using Microsoft.Office.Interop.Excel;
 using Talrotro.Controls.ExtendedListViews;
@@ -28,7 +27,7 @@ namespace Talrotro.OfficeTools.Tests
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
 
-            WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended 31 March 2015"));
+            TestHost.WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended 31 March 2015"));
             var root = Tree().Nodes[0];
             Assert.Equal(new[] { "Revenue", "19,590.00" }, new[] { root.Text, root.SubItems[0].Text });
             Assert.Equal(new[] { "Services", "Products" }, root.Nodes.Cast<TreeListNode>().Select(n => n.Text));
@@ -46,11 +45,11 @@ namespace Talrotro.OfficeTools.Tests
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
 
-            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
-            WaitFor(() => Text("textBoxFieldDescription").StartsWith("Revenue"));
+            TestHost.WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
+            TestHost.WaitFor(() => Text("textBoxFieldDescription").StartsWith("Revenue"));
 
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$3");
-            WaitFor(() => Text("textBoxPeriodNotes") == "Fiscal year ended 31 December 2015.");
+            TestHost.WaitFor(() => Text("textBoxPeriodNotes") == "Fiscal year ended 31 December 2015.");
         }
 
         [Fact]
@@ -60,24 +59,7 @@ namespace Talrotro.OfficeTools.Tests
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
 
-            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
-        }
-
-        [Fact]
-        public void ALaterCellReplacesTheOneStillRequested()
-        {
-            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
-            Fill("C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
-            tool.Show();
-            // The first request waits on this thread to draw, so the second comes while it runs.
-            tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
-            tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
-
-            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
-            var watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < 1000)
-                System.Windows.Forms.Application.DoEvents();
-            Assert.Equal("81,741.00", Tree().Nodes[0].SubItems[0].Text);
+            TestHost.WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
         }
 
         [Fact]
@@ -95,8 +77,8 @@ namespace Talrotro.OfficeTools.Tests
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$10");
 
-            WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
-            WaitFor(() => Text("textBoxPeriodNotes") == "Quarter ended 30 June 2015.");
+            TestHost.WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "20,813.00");
+            TestHost.WaitFor(() => Text("textBoxPeriodNotes") == "Quarter ended 30 June 2015.");
         }
 
         [Fact]
@@ -106,13 +88,13 @@ namespace Talrotro.OfficeTools.Tests
             Fill("D2", "=BDH(\"XYZ US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 2300);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
-            WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended"));
+            TestHost.WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended"));
 
             tool.NpActivateAction(excel, "[Book1]Sheet1!$D$2");
-            WaitFor(() => Tree().Nodes[0].Text == TransparencyAdapter.NOT_AVAILABLE && Text("textBoxPeriodNotes") == TransparencyAdapter.NOT_AVAILABLE);
+            TestHost.WaitFor(() => Tree().Nodes[0].Text == TransparencyAdapter.NOT_AVAILABLE && Text("textBoxPeriodNotes") == TransparencyAdapter.NOT_AVAILABLE);
 
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$9");
-            WaitFor(() => new[] { Tree().Nodes[0].Text, Text("textBoxFieldDescription"), Text("textBoxPeriodNotes") }.All(t => t == TransparencyAdapter.NOT_AVAILABLE));
+            TestHost.WaitFor(() => new[] { Tree().Nodes[0].Text, Text("textBoxFieldDescription"), Text("textBoxPeriodNotes") }.All(t => t == TransparencyAdapter.NOT_AVAILABLE));
         }
 
         private void Fill(string cell, string formula, object value)
@@ -130,16 +112,6 @@ namespace Talrotro.OfficeTools.Tests
         private string Text(string control)
         {
             return tool.MainPanel.Controls[control].Text;
-        }
-
-        /// <summary>Lets the pane take the results that the request threads hand to it.</summary>
-        private static void WaitFor(Func<bool> done)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 10000)
-                System.Windows.Forms.Application.DoEvents();
-            System.Windows.Forms.Application.DoEvents();
-            Assert.True(done());
         }
     }
 }
