@@ -490,6 +490,10 @@ namespace Talrotro.OfficeTools.Transparency
 				toolTipTiling.SetToolTip(buttonTiling, "Auto Tile");
 				isInTilingMode = false;
 				taskpaneWinLocation.DoUnTiling();
+				// Back in its place over Excel: locked there again, and following the selection.
+				originalLocation = Location;
+				locationLocker = true;
+				containerController.OnScrollingRequired += containerController_OnScrollingRequired;
 				buttonTiling.Image = Transparency.Properties.Resources._16x16_lock;
 				buttonTiling.FlatAppearance.BorderSize = 0;
 			}

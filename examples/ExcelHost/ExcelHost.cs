@@ -33,7 +33,7 @@ namespace Talrotro.OfficeTools.Examples
         {
             Text = "Excel";
             StartPosition = FormStartPosition.Manual;
-            Bounds = new Rectangle(0, 0, 1000, 700);
+            Bounds = Screen.PrimaryScreen.WorkingArea;
             Grid = new Panel { Name = "EXCEL7", Dock = DockStyle.Fill };
             ScrollBar = new HScrollBar { Name = "ScrollBar", Dock = DockStyle.Bottom, Maximum = 16383 };
             var desk = new Panel { Name = "XLDESK", Dock = DockStyle.Fill };
@@ -116,10 +116,10 @@ namespace Talrotro.OfficeTools.Examples
             Excel.Hwnd = Window.Handle.ToInt32();
             Tool = new TransparencyTool(this, Window.Handle, "DataTransparency");
             Tool.OnCloseButtonClicked += (sender, e) => { Tool.Hide(); _output.WriteLine("pane closed"); };
-            Excel.SheetSelectionChange += (sheet, target) => Tool.AsyncInvokeAction(null,
-                new[] { "ExcelSelectedRangeAddress", target.get_Address(External: true), LastVisibleColumn });
             Goto(address, false);
             Tool.ActivateAction(new[] { address, Cookie, "", Excel.Version });
+            Excel.SheetSelectionChange += (sheet, target) => Tool.AsyncInvokeAction(null,
+                new[] { "ExcelSelectedRangeAddress", target.get_Address(External: true), LastVisibleColumn });
         }
 
         private string LastVisibleColumn

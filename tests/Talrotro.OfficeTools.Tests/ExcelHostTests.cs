@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,22 +19,25 @@ namespace Talrotro.OfficeTools.Tests
     {
         private readonly StringWriter output = new StringWriter();
         private readonly ExcelHost host;
+        private readonly string firstCell;
 
         public ExcelHostTests()
         {
             host = new ExcelHost(output);
-            host.Start(host.Load("Example.workbook.txt"));
+            firstCell = host.Load("Example.workbook.txt");
         }
 
         public void Dispose()
         {
-            host.Execute("quit");
+            if (host.Tool != null)
+                host.Execute("quit");
             host.Window.Dispose();
         }
 
         [Fact]
         public void PaneOpensOnTheFirstCellWithItsTreeFormulaDescriptionAndNotes()
         {
+            host.Start(firstCell);
             TestHost.WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended 31 March 2015"));
             Assert.Equal(new[] { "Revenue", "19,590.00" }, new[] { Tree().Nodes[0].Text, Tree().Nodes[0].SubItems[0].Text });
             Assert.Equal("Services + Products", Text("labelAlgorithm"));
@@ -43,6 +47,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void SelectingANodeShowsItsFormulaHighlightsItsChildrenAndOpensItsDocument()
         {
+            host.Start(firstCell);
             TestHost.WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].Text == "Revenue");
             host.Execute("node Products");
             var products = Tree().Nodes[0].Nodes[1];
@@ -69,6 +74,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void HelpButtonAndTheFormsHelpButtonShowTheFormsHelpTopic()
         {
+            host.Start(firstCell);
             int before = BofaddinImports.HelpContexts.Count;
             host.Execute("help");
             typeof(Form).GetMethod("OnHelpButtonClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(host.Tool, new object[] { new CancelEventArgs() });
@@ -78,6 +84,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void NavigationPaneShowsItsCloseButtonWhichHidesThePane()
         {
+            host.Start(firstCell);
             host.Execute("np [Book1]Sheet1!$D$2");
             TestHost.WaitFor(() => Tree().Nodes.Count > 0 && Tree().Nodes[0].SubItems[0].Text == "81,741.00");
             Assert.Equal(new[] { true, false, false }, new[] { "buttonClose", "pictureBoxLogo", "buttonTiling" }.Select(n => host.Tool.Controls.Find(n, true)[0].Visible));
@@ -90,6 +97,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void ALaterSelectionReplacesTheOneStillRequested()
         {
+            host.Start(firstCell);
             // The first cell's request waits on this thread to draw; the next two come meanwhile, and
             // only the last of them is asked for once it is done.
             host.Execute("select [Book1]Sheet1!$D$2");
@@ -100,6 +108,71 @@ namespace Talrotro.OfficeTools.Tests
             while (watch.ElapsedMilliseconds < 1000)
                 Application.DoEvents();
             Assert.Equal(new[] { "20,813.00", "Quarter ended 30 June 2015." }, new[] { Tree().Nodes[0].SubItems[0].Text, Text("textBoxPeriodNotes") });
+        }
+
+        [Fact]
+        public void PaneAttachesBesideTheGridAndStaysThereWhileLocked()
+        {
+            host.Start(firstCell);
+            var grid = host.Window.Grid.RectangleToScreen(host.Window.Grid.ClientRectangle);
+            var place = new Rectangle(grid.Right - host.Tool.Width, grid.Top, host.Tool.Width, grid.Height);
+            Assert.Equal(place, host.Tool.Bounds);
+
+            host.Tool.Location = new Point(10, 10);
+            Assert.Equal(place.Location, host.Tool.Location);
+        }
+
+        [Fact]
+        public void PanePastTheScreensBottomOrWithoutExcelsWindowIsUnlocked()
+        {
+            host.Window.Top = SystemInformation.VirtualScreen.Bottom - 100;
+            host.Start(firstCell);
+            host.Tool.Location = new Point(10, 10);
+            Assert.Equal(new Point(10, 10), host.Tool.Location);
+
+            using (var alone = new TransparencyTool())
+            {
+                alone.Show();
+                alone.Location = new Point(20, 20);
+                Assert.Equal(new Point(20, 20), alone.Location);
+                Assert.False(alone.Controls.Find("buttonTiling", true)[0].Enabled);
+            }
+        }
+
+        [Fact]
+        public void AutoTilePlacesExcelAndThePaneSideBySideAndUntileRestoresThem()
+        {
+            host.Start(firstCell);
+            var excel = host.Window.Bounds;
+            var pane = host.Tool.Bounds;
+            var tiling = (Button)host.Tool.Controls.Find("buttonTiling", true)[0];
+            int screen = SystemInformation.VirtualScreen.Width;
+
+            tiling.PerformClick();
+            Assert.Equal(new Rectangle(0, excel.Top, screen - pane.Width, excel.Height), host.Window.Bounds);
+            Assert.Equal(new Rectangle(screen - pane.Width, excel.Top, pane.Width, excel.Height), host.Tool.Bounds);
+
+            tiling.PerformClick();
+            Assert.Equal(new[] { excel, pane }, new[] { host.Window.Bounds, host.Tool.Bounds });
+            Assert.Equal(screen >= 2 * pane.Width, tiling.Enabled);
+            host.Tool.Location = new Point(10, 10);
+            Assert.Equal(pane.Location, host.Tool.Location);
+            host.Execute("select [Book1]Sheet1!$B$3");
+            host.Execute("select [Book1]Sheet1!$" + ExcelAddress.ColNumToDisplay(host.Window.LastVisibleColumn(host.Tool) + 1) + "$3");
+            Assert.Equal(1, host.Window.ScrollBar.Value);
+        }
+
+        [Fact]
+        public void SelectingACellUnderThePaneScrollsTheGridRightByTheColumnsNeeded()
+        {
+            host.Start(firstCell);
+            host.Execute("select [Book1]Sheet1!$B$3");
+            int lastVisible = host.Window.LastVisibleColumn(host.Tool);
+            host.Execute("select [Book1]Sheet1!$" + ExcelAddress.ColNumToDisplay(lastVisible + 3) + "$2");
+            Assert.Equal(3, host.Window.ScrollBar.Value);
+
+            host.Execute("select [Book1]Sheet1!$A$2");
+            Assert.Equal(3, host.Window.ScrollBar.Value);
         }
 
         private TreeListView Tree()
