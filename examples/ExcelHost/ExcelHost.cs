@@ -143,10 +143,7 @@ namespace Talrotro.OfficeTools.Examples
                     Goto(argument, true);
                     break;
                 case "leave":
-                    // Excel tells the add-in which cell the sheet it leaves had selected.
-                    var left = ((RangeClass)Excel.ActiveCell).get_Address(External: true);
-                    Tool.AsyncInvokeAction(null, new[] { "SheetDeactivate", left, LastVisibleColumn });
-                    ((WorksheetClass)Excel.ActiveWorkbook.Worksheets[argument]).Activate();
+                    Leave(argument);
                     break;
                 case "np":
                     NavigationPane().NpActivateAction(Excel, argument);
@@ -196,9 +193,17 @@ namespace Talrotro.OfficeTools.Examples
             var cell = new ExcelAddress(address, false);
             var sheet = (WorksheetClass)Excel.ActiveWorkbook.Worksheets[cell.Sheet];
             if (leaving && ((Worksheet)Excel.ActiveSheet).Name != cell.Sheet)
-                Execute("leave " + cell.Sheet);
+                Leave(cell.Sheet);
             sheet.Activate();
             ((RangeClass)sheet.get_Range(cell.LocalAddress, null)).Select();
+        }
+
+        /// <summary>Excel tells the add-in which cell the sheet it leaves had selected; then the other sheet is the active one.</summary>
+        private void Leave(string sheet)
+        {
+            var left = ((RangeClass)Excel.ActiveCell).get_Address(External: true);
+            Tool.AsyncInvokeAction(null, new[] { "SheetDeactivate", left, LastVisibleColumn });
+            ((WorksheetClass)Excel.ActiveWorkbook.Worksheets[sheet]).Activate();
         }
 
         /// <summary>The navigation pane shows the tool with its own close button.</summary>
