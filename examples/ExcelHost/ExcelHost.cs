@@ -165,8 +165,10 @@ namespace Talrotro.OfficeTools.Examples
                         Window.BeginInvoke(new Action(() => Tree().Select(node, true)));
                     break;
                 case "help":
+                    // While a document dialog is open the pane takes no click, and asks for no topic.
+                    int asked = BofaddinImports.HelpContexts.Count;
                     ((Button)Tool.Controls.Find("buttonHelp", true)[0]).PerformClick();
-                    _output.WriteLine("help: " + BofaddinImports.HelpContexts.Last());
+                    _output.WriteLine(BofaddinImports.HelpContexts.Count > asked ? "help: " + BofaddinImports.HelpContexts.Last() : "help: no topic asked for, the pane took no click");
                     break;
                 case "close":
                     ((Button)Tool.Controls.Find("buttonClose", true)[0]).PerformClick();
@@ -308,8 +310,15 @@ namespace Talrotro.OfficeTools.Examples
                 {
                     quitting = command.Trim() == "quit";
                     running = true;
-                    if (!quitting)
-                        host.Execute(command);
+                    try
+                    {
+                        if (!quitting)
+                            host.Execute(command);
+                    }
+                    catch (Exception failed)
+                    {
+                        Console.Error.WriteLine(command + ": " + failed.Message);
+                    }
                     running = false;
                 }
             };

@@ -82,6 +82,32 @@ namespace Talrotro.OfficeTools.Tests
         }
 
         [Fact]
+        public void HostGoesOnAfterAFailedCommandAndEndsWithItsInput()
+        {
+            // Help while the document dialog is open asks for no topic; the host still ends on its own.
+            var run = new ProcessStartInfo("mono", "ExcelHost.exe Example.workbook.txt")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using (var started = Process.Start(run))
+            {
+                started.StandardInput.WriteLine("node Services");
+                started.StandardInput.WriteLine("select nowhere");
+                started.StandardInput.WriteLine("help");
+                started.StandardInput.Close();
+                bool ended = started.WaitForExit(60000);
+                if (!ended)
+                    started.Kill();
+                Assert.True(ended);
+                Assert.Equal(0, started.ExitCode);
+                Assert.Contains("help: no topic asked for, the pane took no click", started.StandardOutput.ReadToEnd());
+            }
+        }
+
+        [Fact]
         public void NavigationPaneShowsItsCloseButtonWhichHidesThePane()
         {
             host.Start(firstCell);
