@@ -54,6 +54,14 @@ namespace Talrotro.OfficeTools.Tests
             return excel;
         }
 
+        /// <summary>A cell's formula, and the value that Excel's calculation would show for it.</summary>
+        public static void Fill(ApplicationClass excel, string cell, string formula, object value)
+        {
+            var range = (RangeClass)excel.get_Range(cell, null);
+            range.Formula = formula;
+            range.SetCalculatedValue(value);
+        }
+
         /// <summary>Lets the pane take the results that its request threads hand to it.</summary>
         public static void WaitFor(Func<bool> done)
         {

@@ -21,8 +21,8 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void BdhCellShowsItsFiguresTreeDescriptionAndPeriodNotes()
         {
-            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\",\"EQY_CONSOLIDATED=N\",\"cols=1;rows=2\")", 19590);
-            Fill("B3", "", 20813);
+            TestHost.Fill(excel, "B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\",\"EQY_CONSOLIDATED=N\",\"cols=1;rows=2\")", 19590);
+            TestHost.Fill(excel, "B3", "", 20813);
 
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
@@ -40,8 +40,8 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void BdpCellShowsTheLatestFigureAndWithAFilingStatusItsNotes()
         {
-            Fill("C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
-            Fill("C3", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\",\"FILING_STATUS=MR\")", 81741);
+            TestHost.Fill(excel, "C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 81741);
+            TestHost.Fill(excel, "C3", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\",\"FILING_STATUS=MR\")", 81741);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
 
@@ -55,7 +55,7 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void BdhEmbeddedInAnotherFormulaIsTraced()
         {
-            Fill("B2", "=IFERROR(BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\")*1,0)", 20813);
+            TestHost.Fill(excel, "B2", "=IFERROR(BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150630\",\"Per=fq\")*1,0)", 20813);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
 
@@ -68,12 +68,12 @@ namespace Talrotro.OfficeTools.Tests
             ((Worksheet)excel.ActiveWorkbook.Worksheets.Add()).Name = "Sheet1_m";
             // The report's header rows from B5, its year and period headers, and the figure at C10; the
             // marker sheet holds "template|columns back to the field id|rows up to the year" at C10.
-            Fill("B5", "", "Security"); Fill("C5", "", "IBM US Equity");
-            Fill("B6", "", "Template"); Fill("C6", "", "1042");
-            Fill("B7", "", "Calendar"); Fill("C7", "", "Fiscal");
-            Fill("C8", "", "2015"); Fill("C9", "", "Q2"); Fill("C10", "", 20813);
-            Fill("Sheet1_m!B7", "", "3"); Fill("Sheet1_m!C8", "", "2015"); Fill("Sheet1_m!C9", "", "Q2");
-            Fill("Sheet1_m!B10", "", "10001"); Fill("Sheet1_m!C10", "", "1042|1|2");
+            TestHost.Fill(excel, "B5", "", "Security"); TestHost.Fill(excel, "C5", "", "IBM US Equity");
+            TestHost.Fill(excel, "B6", "", "Template"); TestHost.Fill(excel, "C6", "", "1042");
+            TestHost.Fill(excel, "B7", "", "Calendar"); TestHost.Fill(excel, "C7", "", "Fiscal");
+            TestHost.Fill(excel, "C8", "", "2015"); TestHost.Fill(excel, "C9", "", "Q2"); TestHost.Fill(excel, "C10", "", 20813);
+            TestHost.Fill(excel, "Sheet1_m!B7", "", "3"); TestHost.Fill(excel, "Sheet1_m!C8", "", "2015"); TestHost.Fill(excel, "Sheet1_m!C9", "", "Q2");
+            TestHost.Fill(excel, "Sheet1_m!B10", "", "10001"); TestHost.Fill(excel, "Sheet1_m!C10", "", "1042|1|2");
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$10");
 
@@ -84,8 +84,8 @@ namespace Talrotro.OfficeTools.Tests
         [Fact]
         public void UnknownFigureAndEmptyCellShowNotAvailableWithoutStaleText()
         {
-            Fill("B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
-            Fill("D2", "=BDH(\"XYZ US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 2300);
+            TestHost.Fill(excel, "B2", "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 19590);
+            TestHost.Fill(excel, "D2", "=BDH(\"XYZ US Equity\",\"SALES_REV_TURN\",\"20150101\",\"20150331\")", 2300);
             tool.Show();
             tool.NpActivateAction(excel, "[Book1]Sheet1!$B$2");
             TestHost.WaitFor(() => Text("textBoxPeriodNotes").StartsWith("Quarter ended"));
@@ -95,13 +95,6 @@ namespace Talrotro.OfficeTools.Tests
 
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$9");
             TestHost.WaitFor(() => new[] { Tree().Nodes[0].Text, Text("textBoxFieldDescription"), Text("textBoxPeriodNotes") }.All(t => t == TransparencyAdapter.NOT_AVAILABLE));
-        }
-
-        private void Fill(string cell, string formula, object value)
-        {
-            var range = (RangeClass)excel.get_Range(cell, null);
-            range.Formula = formula;
-            range.SetCalculatedValue(value);
         }
 
         private TreeListView Tree()

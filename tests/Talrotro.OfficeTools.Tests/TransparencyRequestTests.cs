@@ -57,10 +57,10 @@ namespace Talrotro.OfficeTools.Tests
         public void GetRequestParamsChoosesTheParserOfTheCellsFormula()
         {
             var excel = TestHost.Excel();
-            Fill(excel, "B2", "=" + Bdh, 1234.5);
-            Fill(excel, "C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 100);
-            Fill(excel, "D2", "=IFERROR(" + Bdh + ",0)", 1234.5);
-            Fill(excel, "E2", "=BERROR(" + Bdh + ",\"\")", 1234.5);
+            TestHost.Fill(excel, "B2", "=" + Bdh, 1234.5);
+            TestHost.Fill(excel, "C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 100);
+            TestHost.Fill(excel, "D2", "=IFERROR(" + Bdh + ",0)", 1234.5);
+            TestHost.Fill(excel, "E2", "=BERROR(" + Bdh + ",\"\")", 1234.5);
             excel.get_Range("B5", null).Formula = "42";
             var factory = new DataTransparencyFactory(null, (book, sheet, name, asDate) => Convert.ToString(ExcelUtilVba.Evaluate(excel, book, sheet, name)), null);
             var reader = new ReportReaderExcel(excel, 3, 1);
@@ -126,8 +126,8 @@ namespace Talrotro.OfficeTools.Tests
             {
                 var parts = report.Split(' ');
                 var start = new ExcelAddress("[Book1]Sheet1!" + parts[0]);
-                Fill(excel, start.LocalAddress, "", "Security"); Fill(excel, start.OffsetBy(1, 0).LocalAddress, "", parts[1] + " US Equity");
-                Fill(excel, start.OffsetBy(0, 1).LocalAddress, "", "Template"); Fill(excel, start.OffsetBy(1, 1).LocalAddress, "", parts[2]);
+                TestHost.Fill(excel, start.LocalAddress, "", "Security"); TestHost.Fill(excel, start.OffsetBy(1, 0).LocalAddress, "", parts[1] + " US Equity");
+                TestHost.Fill(excel, start.OffsetBy(0, 1).LocalAddress, "", "Template"); TestHost.Fill(excel, start.OffsetBy(1, 1).LocalAddress, "", parts[2]);
                 foreach (RangeClass cell in excel.get_Range(parts[3], null))
                     cell.SetCalculatedValue(1);
             }
@@ -138,13 +138,6 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Equal(new[] { "1042 IBM US Equity", "1043 MSFT US Equity", "1044 AAPL US Equity" },
                 refresh.RefreshRequestParamsItems.ConvertAll(r => r.templateId + " " + r.security.Ticker));
             Assert.Equal(DataModel.FundamentalsLayoutOptionsModel.ReportDir.Horizontal, refresh.LayoutDirection);
-        }
-
-        private static void Fill(ApplicationClass excel, string cell, string formula, object value)
-        {
-            var range = (RangeClass)excel.get_Range(cell, null);
-            range.Formula = formula;
-            range.SetCalculatedValue(value);
         }
     }
 }
