@@ -72,10 +72,13 @@ namespace Talrotro.OfficeTools.Tests
                 excel.SetCellComment(b2, "Author:\r\nfirst\r\n\r\nsecond");
                 Assert.Equal("Author:\r\nfirst\r\n\r\nsecond", excel.GetCellComment(b2));
                 Assert.Equal("first" + System.Environment.NewLine + "second", excel.GetCellComment2(b2));
+                excel.SetActiveCell(new ExcelAddress("[Book1]Data!$AB$7"));
+                excel.SetActiveCell(null);
+                Assert.Equal("[Book1]Data!$AB$7", excel.ActiveAddress.ToString());
 
                 Assert.Equal(true, excel.RunMacro("AssignPowerToolsHotkeys", "keys"));
                 Assert.Equal("keys", _excel.AssignedHotkeys);
-                Assert.StartsWith("Cannot run the macro", (string)excel.RunMacro("NoSuchMacro"));
+                Assert.Null(excel.RunMacro("NoSuchMacro"));
 
                 Application rented = null;
                 excel.RentOfficeApplicationInstance<Application>(app => rented = app);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Serialization;
 using System.Windows.Input;
 using System.Xml;
 using Talrotro.OfficeTools.Infrastructure.Bootstrapping.Types;
@@ -40,6 +41,19 @@ namespace Talrotro.OfficeTools.Tests
         }
 
         [Fact]
+        public void ABootstrapThatFailsIsNotKeptAndTheNextCallBootstrapsAgain()
+        {
+            TestHost.Initializer.Fail = true;
+            Assert.Throws<InvalidOperationException>(() => TestHost.Context(TestHost.Excel()));
+            TestHost.Initializer.Fail = false;
+
+            using (var context = TestHost.Context(TestHost.Excel()))
+            {
+                Assert.Same(context.Container, TestHost.Initializer.Initialized);
+            }
+        }
+
+        [Fact]
         public void ContainerInjectsRegistrationsAndForgetsUnregisteredOnes()
         {
             var container = new Container();
@@ -54,6 +68,33 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Throws<ContainerException>(() => container.Resolve<IGreeter>());
         }
 
+        private class Shared : IDisposable
+        {
+            public bool Disposed;
+            public void Dispose() => Disposed = true;
+        }
+
+        [Fact]
+        public void ADroppedContainerOrSyncContextLeavesWhatItHoldsToItsOtherUsers()
+        {
+            var shared = new Shared();
+            System.Windows.Forms.Form form = null;
+            // Made on a thread of its own, so that nothing on this one still points at them.
+            var thread = new System.Threading.Thread(() =>
+            {
+                new Container().RegisterInstance(shared);
+                form = (System.Windows.Forms.Form)typeof(SyncContext).GetField("_syncForm", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .GetValue(new SyncContext());
+            });
+            thread.Start();
+            thread.Join();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Assert.False(shared.Disposed);
+            Assert.False(form.IsDisposed);
+        }
+
         [Fact]
         public void SerializerRoundTripsXml()
         {
@@ -66,6 +107,22 @@ namespace Talrotro.OfficeTools.Tests
             Assert.StartsWith("<?xml", xml);
             Assert.Contains("<configuration", xml);
             Assert.Equal(preferences.SmartTracePreferences.ShowValues, loaded.SmartTracePreferences.ShowValues);
+
+            preferences.DataInWordPreferences.DateFormat = "d. MMMM yyyy, à l'échéance";
+            var fromBytes = Serializer.Instance.LoadXMLBytes<Preferences>(Serializer.Instance.GetXMLBytes(preferences));
+            Assert.Equal(preferences.DataInWordPreferences.DateFormat, fromBytes.DataInWordPreferences.DateFormat);
+        }
+
+        [Fact]
+        public void SerializerLoadsABinaryStreamOnlyOfTheTypesItsDataHolds()
+        {
+            var preferences = new Preferences();
+            preferences.SmartTracePreferences.ShowValues = !preferences.SmartTracePreferences.ShowValues;
+
+            var loaded = Serializer.Instance.LoadBinaryStream<Preferences>(Serializer.Instance.GetBinaryStream(preferences));
+            Assert.Equal(preferences.SmartTracePreferences.ShowValues, loaded.SmartTracePreferences.ShowValues);
+
+            Assert.Throws<SerializationException>(() => Serializer.Instance.LoadBinaryStream<Preferences>(Serializer.Instance.GetBinaryStream(new Version(1, 2))));
         }
 
         [Fact]
@@ -84,8 +141,22 @@ namespace Talrotro.OfficeTools.Tests
             service.PublishEvent("Closed", "Excel", 3);
 
             Assert.Equal(new[] { "excel:1", "any:1", "any:2", "any:3" }, calls);
+
+            // A handler that unsubscribes while it is called: the ones after it are still called.
+            Action<object> once = null;
+            once = p => { calls.Add("once:" + p); service.Unsubscribe("Closed", null, once); };
+            Action<object> after = p => calls.Add("after:" + p);
+            service.Subscribe("Closed", null, once);
+            service.Subscribe("Closed", null, after);
+            calls.Clear();
+            service.PublishEvent("Closed", "Excel", 4);
+            service.PublishEvent("Closed", "Excel", 5);
+
+            Assert.Equal(new[] { "any:4", "once:4", "after:4", "any:5", "after:5" }, calls);
             GC.KeepAlive(fromExcel);
             GC.KeepAlive(fromAny);
+            GC.KeepAlive(once);
+            GC.KeepAlive(after);
         }
 
         [Fact]
@@ -128,6 +199,13 @@ namespace Talrotro.OfficeTools.Tests
             saved.Load(file);
             Assert.Equal("1", saved.SelectSingleNode("/configuration/Foo/@a")?.Value);
             Assert.Null(saved.DocumentElement.Attributes["a"]);
+
+            // An unreadable earlier file fails the save, and leaves the file free to be written again.
+            File.WriteAllText(file, "<configuration><Foo");
+            manager.SavePreferences();
+            File.WriteAllText(file, "<configuration />");
+            manager.SavePreferences();
+            Assert.Contains("SmartTracePreferences", File.ReadAllText(file));
         }
     }
 }

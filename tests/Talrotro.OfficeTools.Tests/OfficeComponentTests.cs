@@ -148,6 +148,10 @@ namespace Talrotro.OfficeTools.Tests
 
             excel.RejectedCalls = 1;
             Assert.Throws<COMException>(() => wrapper.Execute(run));
+
+            // The caller's handler decides which failures are tried again: here, none.
+            excel.RejectedCalls = 1;
+            Assert.Throws<COMException>(() => wrapper.ExecuteRepeat(run, 2, 1, ex => false));
         }
     }
 }

@@ -80,9 +80,12 @@ namespace Talrotro.OfficeTools.Tests
         public class Initializer : IInitializer
         {
             public static IContainer Initialized;
+            public static bool Fail;
 
             public void Initialize(IContainer container)
             {
+                if (Fail)
+                    throw new InvalidOperationException("The initializer failed");
                 Initialized = container;
             }
         }

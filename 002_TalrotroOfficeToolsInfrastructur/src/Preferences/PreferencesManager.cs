@@ -49,10 +49,11 @@ namespace Talrotro.OfficeTools.Infrastructure.Preferences
             {
                 // FileShare.ReadWrite lets the file be read while another handle has it open for
                 // writing.
-                FileStream fileStream = new FileStream( Bootstrapper.ConfigurationDirectoryPath + "\\BBPTConfig.xml", FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 XmlDocument xmlDocument = new XmlDocument();
-                xmlDocument.Load(fileStream);
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream( Bootstrapper.ConfigurationDirectoryPath + "\\BBPTConfig.xml", FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                {
+                    xmlDocument.Load(fileStream);
+                }
                 // On any failure this assignment is skipped and the previous Preferences stay; the
                 // exception is only logged.
                 Preferences = Serializer.Instance.LoadXMLString<Preferences>(xmlDocument.OuterXml);
@@ -71,14 +72,15 @@ namespace Talrotro.OfficeTools.Infrastructure.Preferences
             {
                 string export_path = Bootstrapper.ConfigurationDirectoryPath + "\\BBPTConfig.xml";
                 // OpenOrCreate creates an empty file on first save; the stream is closed before
-                // the writer reopens the same path.
-                FileStream fileStream = new FileStream(export_path , FileMode.OpenOrCreate , FileAccess.ReadWrite , FileShare.None);
+                // the writer reopens the same path, also when the earlier file cannot be read.
                 XmlDocument old_document = new XmlDocument();
-                // An empty file is not valid XML, so loading is skipped and the earlier document
-                // stays empty.
-                if (fileStream.Length > 0)
-                    old_document.Load( fileStream );
-                fileStream.Close();
+                using (FileStream fileStream = new FileStream(export_path , FileMode.OpenOrCreate , FileAccess.ReadWrite , FileShare.None))
+                {
+                    // An empty file is not valid XML, so loading is skipped and the earlier document
+                    // stays empty.
+                    if (fileStream.Length > 0)
+                        old_document.Load( fileStream );
+                }
 
                 string temp = Serializer.Instance.GetXMLString(Preferences);
                 XmlDocument new_document = new XmlDocument();

@@ -43,11 +43,11 @@ namespace Talrotro.OfficeTools.Infrastructure.Bootstrapping.Types
             {
                 if (_bootstrapperConfiguration == null)
                 {
-                    // The reader is only closed after a successful read; if deserialization
-                    // throws, it stays open until finalization.
-                    var reader = new StreamReader(CurrentPath + "\\bootstrapper.config");
-                    _bootstrapperConfiguration = Serializer.Instance.LoadXMLString<BootstrapperConfiguration>(reader.ReadToEnd());
-                    reader.Close();
+                    // The reader is closed also when deserialization throws.
+                    using (var reader = new StreamReader(CurrentPath + "\\bootstrapper.config"))
+                    {
+                        _bootstrapperConfiguration = Serializer.Instance.LoadXMLString<BootstrapperConfiguration>(reader.ReadToEnd());
+                    }
                 }
 
                 return _bootstrapperConfiguration;
@@ -124,8 +124,8 @@ namespace Talrotro.OfficeTools.Infrastructure.Bootstrapping.Types
             appContext.IsInProcess = Process.GetCurrentProcess().Id == (int)processID;
             appContext.ContextProcessID = processID;
             appContext.DirectoryPath = CurrentPath;
-            // The context is cached before the container is built. If the container type fails to
-            // load, the entry remains, but its context has no container.
+            // The context is cached before the container is built. If bootstrapping fails,
+            // GetApplicationContext drops the entry again.
             AppContextCache[processID] = new WeakReference(appContext);
             // Removes the cache entry on dispose, so a later call for the same process builds a
             // fresh context.
@@ -244,7 +244,16 @@ namespace Talrotro.OfficeTools.Infrastructure.Bootstrapping.Types
             }
 
             appContext = new ApplicationContext();
-            Bootstrap(appContext, getApplication, processId);
+            try
+            {
+                Bootstrap(appContext, getApplication, processId);
+            }
+            catch
+            {
+                // A half-built context is not kept, so the next call bootstraps again.
+                AppContextCache.Remove(processId);
+                throw;
+            }
             return appContext;
         }
 

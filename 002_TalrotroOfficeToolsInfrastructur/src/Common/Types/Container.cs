@@ -850,10 +850,5 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             }
             this.Registrations.Clear();
         }
-
-        ~Container()
-        {
-            this.Dispose();
-        }
     }
 }

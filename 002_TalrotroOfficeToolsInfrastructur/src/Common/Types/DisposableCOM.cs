@@ -87,7 +87,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             (exceptionHandler == null
                 ? new CommandRepeat(null, retryLimit, retryInterval)
-                : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+                : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value);
         }
 
@@ -101,7 +101,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             return (exceptionHandler == null
                 ? new CommandRepeat(null, retryLimit, retryInterval)
-                : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+                : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler);
         }
 
@@ -115,7 +115,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             return (exceptionHandler == null 
                 ? new CommandRepeat(null, retryLimit, retryInterval) 
-                : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+                : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value);
         }
 
@@ -129,7 +129,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             return (exceptionHandler == null 
                 ? new CommandRepeat(null, retryLimit, retryInterval) 
-                : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+                : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value, arg2);
         }
 
@@ -145,7 +145,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             return (exceptionHandler == null
                 ? new CommandRepeat(null, retryLimit, retryInterval)
-                : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+                : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value, arg2, arg3);
         }
 
@@ -161,7 +161,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         {
             return (exceptionHandler == null
                ? new CommandRepeat(null, retryLimit, retryInterval)
-               : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+               : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value, arg2, arg3, ref argRef);
 
         }
@@ -179,7 +179,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             {
             return (exceptionHandler == null
                ? new CommandRepeat(null, retryLimit, retryInterval)
-               : new CommandRepeat(null, retryLimit, CommandVBA.RetryAfterException, retryInterval)
+               : new CommandRepeat(null, retryLimit, exceptionHandler, retryInterval)
             ).Execute(executeHandler, _value, arg2, arg3, arg4, ref argRef);
         }
 

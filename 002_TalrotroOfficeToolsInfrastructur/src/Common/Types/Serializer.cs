@@ -1,9 +1,13 @@
 namespace Talrotro.OfficeTools.Infrastructure.Common.Types
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Configuration;
+    using System.Linq;
+    using System.Runtime.Serialization;
     using System.Xml;
+    using System.Xml.Serialization;
     using Talrotro.OfficeTools.Infrastructure.Common.Contracts;
 
     /// <summary>
@@ -22,6 +26,27 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
         static Serializer()
         {
             Instance = new Serializer();
+        }
+
+        /// <summary>
+        /// The serializers made with extra types, one for a type and its extra types. The framework
+        /// caches only those made from a type alone, and each new one loads an assembly of its own
+        /// that is never unloaded.
+        /// </summary>
+        private static readonly Dictionary<string, XmlSerializer> SerializersWithTypes = new Dictionary<string, XmlSerializer>();
+
+        private static XmlSerializer GetSerializer(Type type, Type[] types)
+        {
+            var key = string.Join(";", new[] { type }.Concat(types).Select(t => t.AssemblyQualifiedName));
+            lock (SerializersWithTypes)
+            {
+                XmlSerializer serializer;
+                if (!SerializersWithTypes.TryGetValue(key, out serializer))
+                {
+                    SerializersWithTypes[key] = serializer = new XmlSerializer(type, types);
+                }
+                return serializer;
+            }
         }
  
         /// <summary>
@@ -65,7 +90,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             stream.Position = 0;
             return (types == null || types.Length == 0
                 ? new System.Xml.Serialization.XmlSerializer(type)
-                : new System.Xml.Serialization.XmlSerializer(type, types)
+                : GetSerializer(type, types)
             )
             .Deserialize(stream);
         }
@@ -151,7 +176,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             {
                 throw new ArgumentNullException();
             }
-            return new System.Text.ASCIIEncoding().GetString(strBytes);
+            return new System.Text.UTF8Encoding().GetString(strBytes);
         }
 
         /// <summary>
@@ -178,7 +203,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             }
             var serializer = types == null || types.Length == 0
                 ? new System.Xml.Serialization.XmlSerializer(obj.GetType())
-                :  new System.Xml.Serialization.XmlSerializer(obj.GetType(), types);
+                : GetSerializer(obj.GetType(), types);
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             serializer.Serialize(stream, obj);
             return stream;
@@ -225,12 +250,13 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
                 throw new ArgumentNullException();
             }
             string str = GetXMLString(obj);
-            System.Text.ASCIIEncoding enc = new System.Text.ASCIIEncoding();
+            System.Text.UTF8Encoding enc = new System.Text.UTF8Encoding();
             return enc.GetBytes(str);
         }
 
         /// <summary>
         /// Loads a Serializable binary object from a Stream object using the BinaryFormatter object.
+        /// Only the types that T's data may hold are made (see TypesOfBinder).
         /// </summary>
         /// <typeparam name="T">The datatype to load.</typeparam>
         /// <param name="stream">The stream to load the object from.</param>
@@ -244,8 +270,49 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             stream.Seek(0, SeekOrigin.Begin);
             stream.Flush();
             stream.Position = 0;
-            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter { Binder = new TypesOfBinder(typeof(T)) };
             return (T) formatter.Deserialize(stream);
+        }
+
+        /// <summary>
+        /// Binds the types of T's own assembly, and the framework's plain values (primitives, strings,
+        /// decimals, dates, enums), their arrays, nullables and generic collections. Any other type in
+        /// the stream is refused before an object of it is made.
+        /// </summary>
+        private sealed class TypesOfBinder : SerializationBinder
+        {
+            private readonly System.Reflection.Assembly _assembly;
+
+            public TypesOfBinder(Type type)
+            {
+                _assembly = type.Assembly == typeof(object).Assembly ? null : type.Assembly;
+            }
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                var type = Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                {
+                    throw new SerializationException("The stream holds a type that is not loaded: " + typeName);
+                }
+                return type;
+            }
+
+            private bool IsAllowed(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsAllowed(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    var definition = type.GetGenericTypeDefinition();
+                    return (definition.Assembly == _assembly || definition.Namespace == "System.Collections.Generic" || definition == typeof(Nullable<>))
+                        && type.GetGenericArguments().All(IsAllowed);
+                }
+                return type.Assembly == _assembly || type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
+                    || type == typeof(DateTime) || type == typeof(TimeSpan) || type == typeof(Guid);
+            }
         }
 
         /// <summary>

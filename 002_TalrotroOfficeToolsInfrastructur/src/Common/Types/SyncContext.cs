@@ -44,12 +44,6 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             _syncContext = SynchronizationContext.Current;
        }
 
-        ~SyncContext()
-        {
-            Dispose();
-        }
-       
-
         /// <summary>
         /// The context used
         /// </summary>

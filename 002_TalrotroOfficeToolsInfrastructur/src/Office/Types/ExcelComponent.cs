@@ -378,9 +378,9 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
           catch (Exception ex)
           {
             ex.Log(System.Reflection.MethodInfo.GetCurrentMethod());
-            // A failing macro is logged and its message is returned as the result, so callers that
-            // cast to string receive the message text instead of an exception.
-            return ex.Message;
+            // A failing macro is logged and gives null, as in the Word and PowerPoint components, so
+            // no caller takes its message for the macro's result.
+            return null;
           }
         });
       }
@@ -452,10 +452,9 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
     {
       if (address == null)
       {
-        // With no address given, the active cell is used. Letters holds only A to Z, so this form
-        // covers columns 1 to 26.
+        // With no address given, the active cell is used, its column letters made by MakePrefix.
         address = new ExcelAddress(_excel.ActiveWorkbook.Name, ((Worksheet)_excel.ActiveSheet).Name,
-             new String(new char[] { Letters[_excel.ActiveCell.Column - 1] }), _excel.ActiveCell.Row.ToString(), null, null);
+             MakePrefix(_excel.ActiveCell.Column - 1), _excel.ActiveCell.Row.ToString(), null, null);
       }
       this.RunMacro("xlCellSelect", address.ToString());
     }
@@ -604,10 +603,11 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
         return new String(new char[] { ExcelComponent.Letters[cellColumn] });
       }
 
-      // From 702 on (result 27) there is no two-letter prefix, so an empty string is returned.
+      // From 702 on (result 27) the letters before the last are those of result - 1: 702 gives
+      // "AA" and "A", so "AAA".
       if (result > ExcelComponent.Letters.Length)
       {
-        return String.Empty;
+        return MakePrefix(result - 1) + ExcelComponent.Letters[remainder];
       }
 
       return String.Format("{0}{1}", ExcelComponent.Letters[result - 1], ExcelComponent.Letters[remainder]);
@@ -985,7 +985,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
         for (var i = 1; i <= sheets.Count; i++)
         {
           // Sheets is one-based. Non-matching items are released as the loop passes them, while
-          // the matching worksheet is kept for the returned wrapper.
+          // the matching worksheet is kept for the returned wrapper; with no match it wraps null.
           var wsObj = sheets.get_Item(i);
           retVal = wsObj as Worksheet;
           if ((retVal != null) && (retVal.Name == sheetName))
@@ -993,6 +993,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
             break;
           }
           Extensions.Release(wsObj);
+          retVal = null;
         }
         Extensions.Release(sheets);
         return new DisposableCOM<Worksheet>(retVal);

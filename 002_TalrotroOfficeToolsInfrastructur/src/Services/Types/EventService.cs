@@ -44,9 +44,9 @@ namespace Talrotro.OfficeTools.Infrastructure.Services.Types
 
       var unSubscriptions = new List<Extensions.IWeakDelegate>();
       
-      // Removals are collected first and applied after the loop, since removing from the list
-      // while iterating it would throw.
-      foreach (var eventHandler in eventHandlerList)
+      // The loop runs over a copy, so a handler may subscribe or unsubscribe while it is called.
+      // Removals are collected first and applied after the loop.
+      foreach (var eventHandler in eventHandlerList.ToArray())
       {
         // Invoke returning false is taken to mean the handler can no longer be called, so it is
         // queued for removal.

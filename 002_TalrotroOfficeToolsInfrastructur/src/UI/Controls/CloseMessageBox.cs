@@ -49,14 +49,13 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
             };
             if (owner != null)
             {
-                // With no window to centre on, the position comes from the owner's screen
-                // location. PointToScreen throws when the element is not shown; that error is
+                // With no window to centre on, the helper is placed at the owner's centre on
+                // screen. PointToScreen throws when the element is not shown; that error is
                 // logged and the default position kept.
                 if (window == null) {
                     try {
-                        Point ownerCenter = owner.PointToScreen(new Point());
-                        Point startupLocation = new Point(ownerCenter.X - owner.ActualWidth/2,
-                                                          ownerCenter.Y - owner.ActualHeight/2);
+                        Point ownerCenter = owner.PointToScreen(new Point(owner.ActualWidth/2, owner.ActualHeight/2));
+                        Point startupLocation = ownerCenter;
                         _window.Left = startupLocation.X;
                         _window.Top = startupLocation.Y;
                     }

@@ -27,15 +27,24 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
         /// </summary>
         public static readonly DependencyProperty StandardColorsProperty = DependencyProperty.Register("StandardColors", typeof(ObservableCollection<IColorInfo>), typeof(ColorPicker));
         public static readonly DependencyProperty ThemeColorsProperty = DependencyProperty.Register("ThemeColors", typeof(ObservableCollection<IThemeColorInfo>), typeof(ColorPicker));
-        public static readonly DependencyProperty SelectedColorInfoProperty = DependencyProperty.Register("SelectedColorInfo", typeof(IColorInfo), typeof(ColorPicker));
+        public static readonly DependencyProperty SelectedColorInfoProperty = DependencyProperty.Register("SelectedColorInfo", typeof(IColorInfo), typeof(ColorPicker),
+            new PropertyMetadata((d, e) => ((ColorPicker)d).OnSelectedColorInfoChanged(e.NewValue)));
         public static readonly DependencyProperty MoreColorsCommandProperty = DependencyProperty.Register("MoreColorsCommand", typeof(ICommand), typeof(ColorPicker));
 
         /// <summary>
         /// Item 0 is always the current selection and the control itself follows it. Every
-        /// selection change removes the old colour and inserts the new one at index 0, so the list
-        /// stays at two entries.
+        /// selection change, by a click or by code or binding, puts the new colour in place of the
+        /// old one at index 0, so the list stays at two entries.
         /// </summary>
         private ObservableCollection<object> _enumerable;
+
+        private void OnSelectedColorInfoChanged(object newColor)
+        {
+            if (_enumerable != null)
+            {
+                _enumerable[0] = newColor;
+            }
+        }
 
         public static readonly DependencyProperty StandardColorTitleProperty = DependencyProperty.Register("StandardColorTitle", typeof(string), typeof(ColorPicker));
         public static readonly DependencyProperty ThemeColorTitleProperty = DependencyProperty.Register("ThemeColorTitle", typeof(string), typeof(ColorPicker));
@@ -371,7 +380,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
                     new ColorInfo {Color = Color.FromRgb(0xfd, 0xe9, 0xd9)},
                     new ColorInfo {Color = Color.FromRgb(0xfc, 0xd5, 0xb4)},
                     new ColorInfo {Color = Color.FromRgb(0xfa, 0xc0, 0x90)},
-                    new ColorInfo {Color = Color.FromRgb(0x80, 0x6d, 0x0a)},
+                    new ColorInfo {Color = Color.FromRgb(0xe3, 0x6c, 0x09)},
                     new ColorInfo {Color = Color.FromRgb(0x97, 0x48, 0x07)}
                 }
             }

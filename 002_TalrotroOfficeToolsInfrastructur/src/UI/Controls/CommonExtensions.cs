@@ -78,17 +78,18 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
 
         /// <summary>
         /// Holds the selector at the attached index: whenever the selection changes or layout
-        /// updates, a different SelectedIndex is put back. The index is read once here and captured
-        /// by both handlers.
+        /// updates, a different SelectedIndex is put back. The handlers are added on the first
+        /// change only and read the index each time they run, so a later change moves them to the
+        /// new index.
         /// </summary>
         public static void OnForceSelectionIndexChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             Selector cb = d as Selector;
-            if (cb == null) { return; }
-            int forceIndex = GetForceSelectionIndex(cb);
+            if (cb == null || (int)e.OldValue != -1) { return; }
             
             cb.SelectionChanged += (s, x) =>
             {
+                int forceIndex = GetForceSelectionIndex(cb);
                 if (cb.SelectedIndex != forceIndex && forceIndex < cb.Items.Count) {
                     Action action = () => { cb.SelectedIndex = forceIndex; };
                     // Deferred through the dispatcher so the selection is not changed again from
@@ -101,6 +102,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
             // The Items.Count check waits until the index exists.
             cb.LayoutUpdated += (s, x) =>
             {
+                int forceIndex = GetForceSelectionIndex(cb);
                 if (cb.SelectedIndex != forceIndex && forceIndex < cb.Items.Count) {
                     Action action = () => { cb.SelectedIndex = forceIndex; };
                     cb.Dispatcher.BeginInvoke(action, null);
@@ -130,23 +132,27 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
 
         /// <summary>
         /// Pushes the Text binding to its source when Return is pressed, for bindings that
-        /// otherwise update only on lost focus.
+        /// otherwise update only on lost focus. True adds the handler once, false removes it.
         /// </summary>
         public static void OnUpdateTextOnEnterChanged( DependencyObject d,
            DependencyPropertyChangedEventArgs a)
         {
             FrameworkElement control = d as FrameworkElement;
             if (control == null) { return; }
-            control.PreviewKeyDown += (s, e) =>
-            {
-                if (e.Key != Key.Return) { return; }
-                // TextBox.Text is tried first, then ComboBox.Text. An element with neither binding
-                // ignores the key.
-                BindingExpression bindingExpression = control.GetBindingExpression(TextBox.TextProperty) ??
-                                                        control.GetBindingExpression(ComboBox.TextProperty);
-                if (bindingExpression == null) { return; }
-                bindingExpression.UpdateSource();
-            };
+            control.PreviewKeyDown -= UpdateSourceOnReturn;
+            if ((bool)a.NewValue) { control.PreviewKeyDown += UpdateSourceOnReturn; }
+        }
+
+        private static void UpdateSourceOnReturn(object s, KeyEventArgs e)
+        {
+            FrameworkElement control = (FrameworkElement)s;
+            if (e.Key != Key.Return) { return; }
+            // TextBox.Text is tried first, then ComboBox.Text. An element with neither binding
+            // ignores the key.
+            BindingExpression bindingExpression = control.GetBindingExpression(TextBox.TextProperty) ??
+                                                    control.GetBindingExpression(ComboBox.TextProperty);
+            if (bindingExpression == null) { return; }
+            bindingExpression.UpdateSource();
         }
         #endregion
 

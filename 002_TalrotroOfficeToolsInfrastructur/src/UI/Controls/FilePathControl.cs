@@ -24,18 +24,19 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
             RecentSelections = new ObservableCollection<object>();
             BrowseCommand = new DelegateCommand(obj =>
             {
-                System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog();
-                // A malformed filter makes the Windows Forms dialog throw. The error is logged and
-                // the dialog opens with no filter.
-                try { dialog.Filter = Filter; }
-                catch (System.Exception e) {
-                    e.Log(MethodBase.GetCurrentMethod());
+                using (System.Windows.Forms.OpenFileDialog dialog = new System.Windows.Forms.OpenFileDialog())
+                {
+                    // A malformed filter makes the Windows Forms dialog throw. The error is logged and
+                    // the dialog opens with no filter.
+                    try { dialog.Filter = Filter; }
+                    catch (System.Exception e) {
+                        e.Log(MethodBase.GetCurrentMethod());
+                    }
+                    if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) { return; }
+                    // Setting SelectedPath also moves the file to the front of RecentSelections
+                    // through the base change handler.
+                    SelectedPath = dialog.FileName;
                 }
-                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) { return; }
-                // Setting SelectedPath also moves the file to the front of RecentSelections
-                // through the base change handler.
-                SelectedPath = dialog.FileName;
-                
             }, (obj) => true);
         }
     }

@@ -46,9 +46,11 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
             RecentSelections = new ObservableCollection<object>();
             BrowseCommand = new DelegateCommand(obj =>
             {
-                System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog();
-                if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) { return; }
-                SelectedPath = dialog.SelectedPath;
+                using (System.Windows.Forms.FolderBrowserDialog dialog = new System.Windows.Forms.FolderBrowserDialog())
+                {
+                    if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK) { return; }
+                    SelectedPath = dialog.SelectedPath;
+                }
             }, (obj) => true);
         }
 

@@ -16,6 +16,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
     public class DialogViewContainerForm : Form
     {
         private IContainer _container;
+        private bool _applicationClosed;
 
         [DllImport("User32.DLL", CallingConvention = CallingConvention.StdCall)]
         public static extern int GetWindowRect(IntPtr hWnd, ref RECT lpRect);
@@ -25,10 +26,12 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
             InitializeComponent();
 
             var eventService = container.Resolve<IEventService>();
-            eventService.Subscribe("Closed", "Application", obj => Close());
+            // Close() from code reports UserClosing as well, so the application's close is marked
+            // to let it through instead of only hiding the form.
+            eventService.Subscribe("Closed", "Application", obj => { _applicationClosed = true; Close(); });
             FormClosing += (s, e) =>
             {
-                if (e.CloseReason == CloseReason.UserClosing)
+                if (e.CloseReason == CloseReason.UserClosing && !_applicationClosed)
                 {
                     e.Cancel = true;
                     Hide();
@@ -42,8 +45,8 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
             
                 var context = container.Resolve<IApplicationContext>();
             
-                var process = System.Diagnostics.Process.GetProcessById((int)context.ContextProcessID);
-                GetWindowRect(process.MainWindowHandle, ref rect);
+                using (var process = System.Diagnostics.Process.GetProcessById((int)context.ContextProcessID))
+                    GetWindowRect(process.MainWindowHandle, ref rect);
                 var centerPoint = new Point(rect.Location.X + rect.Width/2, rect.Location.Y + rect.Height/2);
                 Location = new Point(centerPoint.X - Width / 2, centerPoint.Y - Height / 2);
             };

@@ -16,6 +16,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
     {
         private Point _originalLocation;
         private IntPtr _hwdOwner = IntPtr.Zero;
+        private bool _applicationClosed;
 
         [DllImport("User32.DLL", CallingConvention = CallingConvention.StdCall)]
         public static extern int GetWindowRect(IntPtr hWnd, ref RECT lpRect);
@@ -26,10 +27,12 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
         {
             InitializeComponent();
             var eventService = container.Resolve<IEventService>();
-            eventService.Subscribe("Closed", "Application", obj => Close());
+            // Close() from code reports UserClosing as well, so the application's close is marked
+            // to let it through instead of only hiding the form.
+            eventService.Subscribe("Closed", "Application", obj => { _applicationClosed = true; Close(); });
             FormClosing += (s, e) =>
                 {
-                    if (e.CloseReason == CloseReason.UserClosing)
+                    if (e.CloseReason == CloseReason.UserClosing && !_applicationClosed)
                     {
                         e.Cancel = true;
                         Hide();
@@ -45,15 +48,15 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
                     const int bottomOffset = 70;
                     var context = container.Resolve<IApplicationContext>();
 
-                    var process = Process.GetProcessById((int)context.ContextProcessID);
-                    _hwdOwner = process.MainWindowHandle;
+                    using (var process = Process.GetProcessById((int)context.ContextProcessID))
+                        _hwdOwner = process.MainWindowHandle;
                     GetWindowRect(_hwdOwner, ref rect);
 
                    
                     SetOwner();
                     this.Location = new Point(rect.Location.X + rect.Width - this.Size.Width-offsetxx,
                                               rect.Location.Y + topOffset);
-                    this.Size = new Size(this.Size.Width, rect.Height - this.Location.Y-bottomOffset);
+                    this.Size = new Size(this.Size.Width, rect.Bottom - this.Location.Y-bottomOffset);
                     _originalLocation = Location;
                     LocationChanged+= (a,b) =>
                                           {

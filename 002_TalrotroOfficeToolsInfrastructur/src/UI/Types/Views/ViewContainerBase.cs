@@ -429,7 +429,8 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
 
         /// <summary>
         /// Skips leading non-digits, then reads digits and dots up to the first other character. "
-        /// 12.5px" gives 12.5, while "1.2.3" has two dots and gives Double.MinValue.
+        /// 12.5px" gives 12.5, while "1.2.3" has two dots and gives Double.MinValue. A minus sign
+        /// just before the digits makes the number negative, so "-8" gives -8.
         /// </summary>
         private static double ExtricateNumber(string s)
         {
@@ -437,6 +438,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
             double result = double.MinValue;
             int i = 0;
             while (i < s.Length && !char.IsDigit(s[i])) ++i;
+            bool negative = i > 0 && s[i - 1] == '-';
             if (i < s.Length)
             {
                 int dots = 0;
@@ -448,7 +450,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
                     ++i;
                 }
                 double val;
-                if (sb.Length > 0 && dots <= 1 && double.TryParse(sb.ToString(), out val)) result = val;
+                if (sb.Length > 0 && dots <= 1 && double.TryParse(sb.ToString(), out val)) result = negative ? -val : val;
             }
             return result;
         }
