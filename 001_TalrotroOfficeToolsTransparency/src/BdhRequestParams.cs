@@ -138,6 +138,8 @@ namespace Talrotro.OfficeTools.Transparency
             _templateLevel = TemplateLevelEnum.Default;
             _templateId = 0;
             _currency = string.Empty;
+            // Stays empty unless the formula has a period option, as when built from formula text.
+            _periodValue = string.Empty;
 
             if (!int.TryParse(excelData[1].ToString(), out _formulaColumn) || !int.TryParse(excelData[2].ToString(), out _activeColumn))
             {
@@ -773,12 +775,13 @@ namespace Talrotro.OfficeTools.Transparency
                     if (DateTime.TryParse(vals[0], out parseDate))
                     {
                         // A single date token gives the year from the date. The period suffix is
-                        // derived from the month, so "q" in August becomes "Q3".
+                        // derived from the month, so "q" in August becomes "Q3", and that period is
+                        // looked up.
                         _fiscalYear = parseDate.Year.ToString();
                     
                         _periodValue = CreateFiscalPeriod(parseDate.Month, _periodValue.ToUpper());
 
-                        _fiscalPeriod = TransparencyRequestUtils.GetServicePeriodCode(vals[0].Trim().ToUpper());
+                        _fiscalPeriod = TransparencyRequestUtils.GetServicePeriodCode(_periodValue);
 
                         if (string.IsNullOrEmpty(_fiscalPeriod))
                         {
@@ -793,7 +796,7 @@ namespace Talrotro.OfficeTools.Transparency
                         _fiscalYear = vals[0].Substring(vals[0].Length - 4);
                         fiscalCode = vals[0].Substring(0, vals[0].Length - 4).Trim().ToUpper();
 
-                        _fiscalPeriod = TransparencyRequestUtils.GetServicePeriodCode(vals[0].Trim().ToUpper());
+                        _fiscalPeriod = TransparencyRequestUtils.GetServicePeriodCode(fiscalCode);
 
                         if (string.IsNullOrEmpty(_fiscalPeriod) || !vals[0].Trim().ToUpper().StartsWith(_periodValue.ToUpper()))
                         {
@@ -1011,6 +1014,10 @@ namespace Talrotro.OfficeTools.Transparency
 
                             case "RS":
                                 filiingStatus = "Restated";
+                                break;
+
+                            case "RC":
+                                filiingStatus = "Recent";
                                 break;
                         }
                     }

@@ -148,25 +148,24 @@ namespace Talrotro.OfficeTools.Transparency
                         if (functionIndex != 0)
                         {
                             finalExpression = finalExpression.Substring(functionIndex);
-                            int pass = 0, count = 0;
+                            int pass = 0, count = 0, index = -1;
                             //trim the text to after function name. eg: text = "testtestBDH(functionblabla1,functionblabla2),split)"
                             //we want the result to be "BDH(functionblabla1,functionblabla2),split)"
                             do
                             {
-                                // drop the last character, then cut the text after the last remaining ")"
-                                finalExpression = finalExpression.Substring(0, finalExpression.Length - 1);
-                                int index = finalExpression.LastIndexOf(')');
+                                // take the text up to the next ")", from the left, so the function's own ")" is kept
+                                index = finalExpression.IndexOf(')', index + 1);
                                 if (index < 0)
                                 {
                                     // No ")" is left to cut at, so trimming stops with the
                                     // parentheses still unbalanced.
                                     break;
                                 }
-                                finalExpression = finalExpression.Substring(0, index + 1);
                                 // stop once the parentheses are balanced, e.g. "BDH(functionblabla1,functionblabla2)"
-                                pass = finalExpression.Split('(').Length - 1;
-                                count = finalExpression.Split(')').Length - 1;
+                                pass = finalExpression.Substring(0, index + 1).Split('(').Length - 1;
+                                count = finalExpression.Substring(0, index + 1).Split(')').Length - 1;
                             } while (pass != count);
+                            finalExpression = finalExpression.Substring(0, index + 1);
                         }
                         // prefix "=" so the text parses as a formula, e.g. "=BDH(functionblabla1,functionblabla2)"
                         finalExpression = "=" + finalExpression;

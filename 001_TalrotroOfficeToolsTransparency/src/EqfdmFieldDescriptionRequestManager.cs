@@ -144,13 +144,13 @@ namespace Talrotro.OfficeTools.Transparency
 
         private void RenderRequesting()
         {
-            if(!marshaller.IsDisposed)
+            if(!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(descriptionRenderer.RenderDescription), new object[] { TransparencyAdapter.REQUESTING });
         }
 
         private void RenderNotAvailable()
         {
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(descriptionRenderer.RenderDescription), new object[] { TransparencyAdapter.NOT_AVAILABLE });
         }
 
@@ -159,7 +159,7 @@ namespace Talrotro.OfficeTools.Transparency
             // Parse runs on the worker thread while the Invoke arguments are built, and only the
             // render runs on the control's thread. An exception from Parse leaves the result
             // false, so NOT_AVAILABLE is shown.
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(descriptionRenderer.RenderDescription), new object[] { fieldParser.Parse(fieldDescription) });
         }
 
@@ -173,7 +173,8 @@ namespace Talrotro.OfficeTools.Transparency
         {
             // The request object must implement IDisposable, or the cast throws. From the
             // finalizer only the flag is set, since the request object may already have been
-            // finalized.
+            // finalized. Once disposed, as when a later activation replaces it, nothing more is
+            // rendered.
             if (!isDisposed && disposing)
             {
                 ((IDisposable)descriptionRequest).Dispose();

@@ -137,13 +137,13 @@ namespace Talrotro.OfficeTools.Transparency
 
         private void RenderRequesting()
         {
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(periodNotesRenderer.Render), new object[] { TransparencyAdapter.REQUESTING });
         }
 
         private void RenderNotAvailable()
         {
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(periodNotesRenderer.Render), new object[] { TransparencyAdapter.NOT_AVAILABLE });
         }
 
@@ -151,7 +151,7 @@ namespace Talrotro.OfficeTools.Transparency
         {
             // Bare "\n" line breaks are converted to Environment.NewLine for display in the
             // control.
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(new RequestRenderHandler(periodNotesRenderer.Render), new object[] { periodNotes.Replace("\n", Environment.NewLine) });
         }
 
@@ -165,7 +165,8 @@ namespace Talrotro.OfficeTools.Transparency
         {
             // The request object must implement IDisposable, or the cast throws. From the
             // finalizer only the flag is set, since the request object may already have been
-            // finalized.
+            // finalized. Once disposed, as when a later activation replaces it, nothing more is
+            // rendered.
             if (!isDisposed && disposing)
             {
                 ((IDisposable)periodNotesRequest).Dispose();

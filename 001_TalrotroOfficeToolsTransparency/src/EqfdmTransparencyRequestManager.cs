@@ -136,7 +136,7 @@ namespace Talrotro.OfficeTools.Transparency
                                         ITransparencyUri transparencyUriGenerator = new TransparencyUriGenerator(
 															baseUrl,
 		                                                  !string.IsNullOrEmpty(requestParams.Consolidation) ?
-		                                                  (ParentConsolidatedChoice)Enum.Parse(typeof(ParentConsolidatedChoice), requestParams.Consolidation) :
+		                                                  (ParentConsolidatedChoice)Enum.Parse(typeof(ParentConsolidatedChoice), requestParams.Consolidation, true) :
 		                                                  ParentConsolidatedChoice.UltimateConsolidatedParent,
 							                                          !string.IsNullOrEmpty(requestParams.Consolidation));
 
@@ -172,8 +172,9 @@ namespace Talrotro.OfficeTools.Transparency
 				}
 				else
 				{
-					// Clears the queue, so the next Request call starts a new run immediately.
-					pendingRequestParams = null;
+					// Clears the queue, so the next Request call starts a new run immediately, unless a
+					// newer request has been queued meanwhile on the UI thread.
+					System.Threading.Interlocked.CompareExchange(ref pendingRequestParams, null, requestParams);
 					LOGGER.Info("Invalid transparency marker:" + requestParams.ErrorMessage);
 				}
 			}
@@ -220,21 +221,21 @@ namespace Talrotro.OfficeTools.Transparency
 		/// </summary>
 		private void RenderRequesting()
 		{
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
             { marshaller.Invoke
             ( ( Action<ITransparencyItem>)transparencyRenderer.Render, TransparencyAdapter.Requesting); }
         }
 
 		private void RenderNotAvailable()
 		{
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
                 marshaller.Invoke(
                 (Action<ITransparencyItem>)transparencyRenderer.Render, TransparencyAdapter.NotAvailable);
         }
 
 		private void RenderResults(ITransparencyItem item)
 		{
-            if (!marshaller.IsDisposed)
+            if (!marshaller.IsDisposed && !isDisposed)
 			{
 				marshaller.Invoke((Action<ITransparencyItem>)transparencyRenderer.Render, item);
 			}
@@ -271,7 +272,9 @@ namespace Talrotro.OfficeTools.Transparency
 
         /// <summary>
         /// The finalizer path (disposing false) touches no managed objects. transparencyRequest
-        /// must implement IDisposable or the cast throws.
+        /// must implement IDisposable or the cast throws. A manager that a later activation
+        /// replaced renders nothing and raises no completion, so its late answer does not
+        /// overwrite the newer cell's.
         /// </summary>
         protected void Dispose(bool disposing)
         {
@@ -280,6 +283,7 @@ namespace Talrotro.OfficeTools.Transparency
                 if (disposing)
                 {
                     ((IDisposable)transparencyRequest).Dispose();
+                    RequestCompleted = null;
                 }
             }
 

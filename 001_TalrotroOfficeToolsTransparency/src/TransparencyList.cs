@@ -149,7 +149,9 @@ namespace Talrotro.OfficeTools.Transparency
 							UriHandler(this, new UriEventArgs(uri));
 						}
 
-						HighlightAllChildNodes(item);
+						// The earlier node's highlights are cleared before this node's children are
+						// highlighted.
+						Highlight(item);
 					}
 				}
 			}

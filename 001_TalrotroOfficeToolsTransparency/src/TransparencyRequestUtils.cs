@@ -460,7 +460,8 @@ namespace Talrotro.OfficeTools.Transparency
                             isValReference = ExcelAddress.TryParse(currentArg, out address, false);
                             if (isValReference)
                             {
-                                ExcelAddress currentAddress = GetEvalAddress(TransparencyRequestUtils.GetNamedRange(address), excelAddress);
+                                // The value's own book and sheet are kept; only those it lacks come from the formula's address.
+                                ExcelAddress currentAddress = GetEvalAddress(currentArg, excelAddress);
                                 currentArg = reader.ReadReport(currentAddress);
                             }
                             else if (currentArg.Contains("(") || !currentArg.StartsWith("\""))
@@ -583,7 +584,7 @@ namespace Talrotro.OfficeTools.Transparency
                                     // differ and nothing is added.
                                     if (index + 1 < formula.Params.Length)
                                     {
-                                        evalAddress = GetEvalAddress(TransparencyRequestUtils.GetNamedRange(new ExcelAddress(formula.Params[index + 1], false)), excelAddress);
+                                        evalAddress = GetEvalAddress(formula.Params[index + 1], excelAddress);
                                         result = reader.ReadReport(evalAddress);
                                         resultTokens = result.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                                         if (currentArgTokens.Length == resultTokens.Length)
@@ -681,7 +682,7 @@ namespace Talrotro.OfficeTools.Transparency
                                     try
                                     {
                                         ExcelAddress newAddress = new ExcelAddress(formula.Params[index + 1], false);
-                                        evalAddress = GetEvalAddress(TransparencyRequestUtils.GetNamedRange(newAddress), excelAddress);
+                                        evalAddress = GetEvalAddress(formula.Params[index + 1], excelAddress);
                                         result = reader.ReadReport(evalAddress);
                                         if (!arguments.ContainsKey(ClearPaddingFromEvaluatedParam(formula.Params[index].Trim().ToUpper())))
                                         {

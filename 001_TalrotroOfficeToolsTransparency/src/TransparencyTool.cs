@@ -718,6 +718,12 @@ namespace Talrotro.OfficeTools.Transparency
 			{
 				components.Dispose();
 			}
+			if (disposing)
+			{
+				transparencyRequestManager?.Dispose();
+				fieldDescriptionRequestManager?.Dispose();
+				periodNotesRequestManager?.Dispose();
+			}
 			base.Dispose(disposing);
 		}
 		private void InitializeComponent()

@@ -55,6 +55,11 @@ namespace Talrotro.OfficeTools.Tests
             Assert.Equal(new[] { "+ 5,000.00", "+ 2,590.00" }, products.Nodes.Cast<TreeListNode>().Select(n => n.SubItems[0].Text));
             Assert.All(products.Nodes.Cast<TreeListNode>(), n => Assert.Equal(System.Drawing.Color.Green, n.ForeColor));
 
+            // Another node: the children of the one before are no longer highlighted.
+            host.Execute("node Hardware");
+            TestHost.WaitFor(() => products.Nodes[1].SubItems[0].Text == "2,590.00");
+            Assert.All(products.Nodes.Cast<TreeListNode>(), n => Assert.NotEqual(System.Drawing.Color.Green, n.ForeColor));
+
             Uri opened = null;
             using (var closer = new Timer { Interval = 50, Enabled = true })
             {

@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.Office.Interop.Excel;
 using Talrotro.Controls.ExtendedListViews;
 using Talrotro.OfficeTools.Transparency;
+using Talrotro.Util;
 using Xunit;
 
 namespace Talrotro.OfficeTools.Tests
@@ -50,6 +51,28 @@ namespace Talrotro.OfficeTools.Tests
 
             tool.NpActivateAction(excel, "[Book1]Sheet1!$C$3");
             TestHost.WaitFor(() => Text("textBoxPeriodNotes") == "Fiscal year ended 31 December 2015.");
+
+            // The filing status given as a cell on another sheet is read from that sheet, by the legacy
+            // parser and by the one that the LowerCaseDTV2 setting picks.
+            ((Worksheet)excel.ActiveWorkbook.Worksheets.Add()).Name = "Options";
+            TestHost.Fill(excel, "Options!B1", "", "MR");
+            TestHost.Fill(excel, "C4", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\",\"FILING_STATUS\",Options!B1)", 81741);
+            var lowerCase = new PersistentSettingRegistry<int>(new TalrotroRegistryKey<HKeyCurrentUser>("Office Tools\\Settings", false), "LowerCaseDTV2", 0);
+            try
+            {
+                foreach (var setting in new[] { 0, 1 })
+                {
+                    lowerCase.Value = setting;
+                    tool.NpActivateAction(excel, "[Book1]Sheet1!$C$2");
+                    TestHost.WaitFor(() => Text("textBoxPeriodNotes") == TransparencyAdapter.NOT_AVAILABLE);
+                    tool.NpActivateAction(excel, "[Book1]Sheet1!$C$4");
+                    TestHost.WaitFor(() => Text("textBoxPeriodNotes") == "Fiscal year ended 31 December 2015.");
+                }
+            }
+            finally
+            {
+                lowerCase.Value = 0;
+            }
         }
 
         [Fact]

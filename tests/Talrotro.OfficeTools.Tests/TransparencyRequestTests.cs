@@ -61,6 +61,7 @@ namespace Talrotro.OfficeTools.Tests
             TestHost.Fill(excel, "C2", "=BDP(\"IBM US Equity\",\"SALES_REV_TURN\")", 100);
             TestHost.Fill(excel, "D2", "=IFERROR(" + Bdh + ",0)", 1234.5);
             TestHost.Fill(excel, "E2", "=BERROR(" + Bdh + ",\"\")", 1234.5);
+            TestHost.Fill(excel, "F2", "=ROUND(2*" + Bdh + ",0)", 2469);
             excel.get_Range("B5", null).Formula = "42";
             var factory = new DataTransparencyFactory(null, (book, sheet, name, asDate) => Convert.ToString(ExcelUtilVba.Evaluate(excel, book, sheet, name)), null);
             var reader = new ReportReaderExcel(excel, 3, 1);
@@ -75,7 +76,7 @@ namespace Talrotro.OfficeTools.Tests
             Assert.IsType<BdpRequestParams>(bdp);
             Assert.True(bdp.IsValid, bdp.ErrorMessage);
 
-            foreach (var wrapped in new[] { "D2", "E2" })
+            foreach (var wrapped in new[] { "D2", "E2", "F2" })
             {
                 var excelData = data(wrapped);
                 var embedded = factory.GetRequestParams("[Book1]Sheet1!$" + wrapped.Insert(1, "$"), excelData, reader);
@@ -85,6 +86,29 @@ namespace Talrotro.OfficeTools.Tests
             }
 
             Assert.IsType<RequestParams>(factory.GetRequestParams("[Book1]Sheet1!$B$5", data("B5"), reader));
+        }
+
+        [Fact]
+        public void BdhRequestParamsTakeThePeriodFromADateOrAPeriodWithItsYear()
+        {
+            var excel = TestHost.Excel();
+            const string dated = "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"8/31/2015\",\"8/31/2015\",\"Dtfmt=p\"";
+            TestHost.Fill(excel, "B2", dated + ",\"Per=fq\")", 20813);
+            TestHost.Fill(excel, "B3", dated + ")", 20813);
+            TransparencyTool.ExcelEvaluatorDelegate evaluate = (book, sheet, name, asDate) => Convert.ToString(ExcelUtilVba.Evaluate(excel, book, sheet, name));
+            var reader = new ReportReaderExcel(excel, 3, 1);
+            Func<string, BdhRequestParams> fromSheet = cell =>
+                new BdhRequestParams("[Book1]Sheet1!$" + cell.Insert(1, "$"), reader, ExcelUtilVba.GetActiveCellFormulaAndData(excel, "[Book1]Sheet1!" + cell), evaluate);
+
+            // A date gives its year and, by its month, the formula's period: August is the third quarter.
+            var byDate = fromSheet("B2");
+            Assert.True(byDate.IsValid, byDate.ErrorMessage);
+            Assert.Equal(new[] { "2015", TransparencyRequestUtils.GetServicePeriodCode("FQ3") }, new[] { byDate.FiscalYear, byDate.FiscalPeriod });
+            // Without a period option there is no period to look up, and the request is refused.
+            Assert.False(fromSheet("B3").IsValid);
+
+            var fromText = new BdhRequestParams("=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"FQ32015\",\"FQ32015\")", "FQ32015");
+            Assert.Equal(new[] { "2015", TransparencyRequestUtils.GetServicePeriodCode("FQ3") }, new[] { fromText.FiscalYear, fromText.FiscalPeriod });
         }
 
         [Fact]
