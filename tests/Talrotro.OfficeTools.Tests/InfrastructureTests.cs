@@ -44,8 +44,14 @@ namespace Talrotro.OfficeTools.Tests
         public void ABootstrapThatFailsIsNotKeptAndTheNextCallBootstrapsAgain()
         {
             TestHost.Initializer.Fail = true;
-            Assert.Throws<InvalidOperationException>(() => TestHost.Context(TestHost.Excel()));
-            TestHost.Initializer.Fail = false;
+            try
+            {
+                Assert.Throws<InvalidOperationException>(() => TestHost.Context(TestHost.Excel()));
+            }
+            finally
+            {
+                TestHost.Initializer.Fail = false;
+            }
 
             using (var context = TestHost.Context(TestHost.Excel()))
             {

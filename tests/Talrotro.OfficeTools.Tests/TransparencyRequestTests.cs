@@ -92,7 +92,7 @@ namespace Talrotro.OfficeTools.Tests
         public void BdhRequestParamsTakeThePeriodFromADateOrAPeriodWithItsYear()
         {
             var excel = TestHost.Excel();
-            const string dated = "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"8/31/2015\",\"8/31/2015\",\"Dtfmt=p\"";
+            const string dated = "=BDH(\"IBM US Equity\",\"SALES_REV_TURN\",\"2015-08-31\",\"2015-08-31\",\"Dtfmt=p\"";
             TestHost.Fill(excel, "B2", dated + ",\"Per=fq\")", 20813);
             TestHost.Fill(excel, "B3", dated + ")", 20813);
             TransparencyTool.ExcelEvaluatorDelegate evaluate = (book, sheet, name, asDate) => Convert.ToString(ExcelUtilVba.Evaluate(excel, book, sheet, name));

@@ -285,6 +285,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
 
             public TypesOfBinder(Type type)
             {
+                // The framework's own assembly is not taken whole, only its plain values below.
                 _assembly = type.Assembly == typeof(object).Assembly ? null : type.Assembly;
             }
 
@@ -293,7 +294,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
                 var type = Type.GetType(typeName + ", " + assemblyName, false);
                 if (type == null || !IsAllowed(type))
                 {
-                    throw new SerializationException("The stream holds a type that is not loaded: " + typeName);
+                    throw new SerializationException("The stream holds a type that the data asked for may not hold: " + typeName);
                 }
                 return type;
             }
