@@ -162,8 +162,9 @@ namespace Talrotro.OfficeTools.Transparency
                                     break;
                                 }
                                 // stop once the parentheses are balanced, e.g. "BDH(functionblabla1,functionblabla2)"
-                                pass = finalExpression.Substring(0, index + 1).Split('(').Length - 1;
-                                count = finalExpression.Substring(0, index + 1).Split(')').Length - 1;
+                                string upToIndex = finalExpression.Substring(0, index + 1);
+                                pass = upToIndex.Split('(').Length - 1;
+                                count = upToIndex.Split(')').Length - 1;
                             } while (pass != count);
                             finalExpression = finalExpression.Substring(0, index + 1);
                         }
