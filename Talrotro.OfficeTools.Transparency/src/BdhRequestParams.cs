@@ -203,7 +203,7 @@ namespace Talrotro.OfficeTools.Transparency
                 string param = string.Empty;
                 string[] splitParam = null;
                 string[] splitParam2 = null;
-                string periodicity = string.Empty;
+                string evaluatedValue = string.Empty;
 
                 sb.StartFormula("BDH");
 
@@ -215,10 +215,10 @@ namespace Talrotro.OfficeTools.Transparency
                         // A named range that evaluates to something other than its own text is
                         // used as the value. Otherwise the referenced cell on the active sheet is
                         // read.
-                        periodicity = _evaluateNamedRangeDelegate.Invoke(_cellAddress.Book, _cellAddress.Sheet, TransparencyRequestUtils.GetNamedRange(address), false);
-                        if (!string.IsNullOrEmpty(periodicity) && periodicity != _bdhFormula.Params[i])
+                        evaluatedValue = _evaluateNamedRangeDelegate.Invoke(_cellAddress.Book, _cellAddress.Sheet, TransparencyRequestUtils.GetNamedRange(address), false);
+                        if (!string.IsNullOrEmpty(evaluatedValue) && evaluatedValue != _bdhFormula.Params[i])
                         {
-                            sb.AddParam(sb.MakeLiteral(periodicity));
+                            sb.AddParam(sb.MakeLiteral(evaluatedValue));
                         }
                         else
                         {
@@ -232,8 +232,8 @@ namespace Talrotro.OfficeTools.Transparency
                     {
                         // An argument that is not an address is evaluated as an expression, so
                         // literals and formulas both end up as text.
-                        periodicity = _evaluateNamedRangeDelegate.Invoke(_cellAddress.Book, _cellAddress.Sheet, _bdhFormula.Params[i], false);
-                        sb.AddParam(sb.MakeLiteral(periodicity));
+                        evaluatedValue = _evaluateNamedRangeDelegate.Invoke(_cellAddress.Book, _cellAddress.Sheet, _bdhFormula.Params[i], false);
+                        sb.AddParam(sb.MakeLiteral(evaluatedValue));
                     }
                 }
 
@@ -345,6 +345,8 @@ namespace Talrotro.OfficeTools.Transparency
             string[] fields = null;
             string[] cols = null;
             string[] period = null;
+            string[] dates = null;
+            string[] format = null;
             string[] currency = null;
             string[] direction = null;
             string[] consolidation = null;
@@ -368,8 +370,8 @@ namespace Talrotro.OfficeTools.Transparency
                 // lowercased, so "FY 2015" and "fy 2015" count as the same date. The result
                 // decides whether hidden dates are accepted and how horizontal nav-pane cells are
                 // mapped.
-                _isStartAndEndDatesIdentical = (TransparencyRequestUtils.ClearPaddingFromEvaluatedParam(_bdhFormula.Params[2].Trim().ToLower())) ==
-                                                    TransparencyRequestUtils.ClearPaddingFromEvaluatedParam(_bdhFormula.Params[3].Trim().ToLower()) ? true : false;
+                _isStartAndEndDatesIdentical = TransparencyRequestUtils.ClearPaddingFromEvaluatedParam(_bdhFormula.Params[2].Trim().ToLower()) ==
+                                                    TransparencyRequestUtils.ClearPaddingFromEvaluatedParam(_bdhFormula.Params[3].Trim().ToLower());
 
                 for (int i = 4; i < _bdhFormula.Params.Length; i++)
                 {
@@ -381,10 +383,10 @@ namespace Talrotro.OfficeTools.Transparency
                     // date, where the period can be taken from the start date instead.
                     if (param.StartsWith("dates=") || param.StartsWith("dts="))
                     {
-                        currency = param.Split(new char[] { '=' });
-                        if (currency.Length > 1)
+                        dates = param.Split(new char[] { '=' });
+                        if (dates.Length > 1)
                         {
-                            if (currency[1].Trim() == "h" || currency[1].Trim() == "hide")
+                            if (dates[1].Trim() == "h" || dates[1].Trim() == "hide")
                             {
                                 if (!_isNavPaneTransparency)
                                 {
@@ -413,10 +415,10 @@ namespace Talrotro.OfficeTools.Transparency
 
                     if (param.StartsWith("dtfmt=") || param.StartsWith("dateformat="))
                     {
-                        currency = param.Split(new char[] { '=' });
-                        if (currency.Length > 1)
+                        format = param.Split(new char[] { '=' });
+                        if (format.Length > 1)
                         {
-                            string dateformat = currency[1].Trim();
+                            string dateformat = format[1].Trim();
 
                             if (dateformat == "b" || dateformat == "both")
                             {
@@ -831,23 +833,10 @@ namespace Talrotro.OfficeTools.Transparency
             }
             try
             {
-                // leftPart holds the text after "&" and rightPart the text before it. Because of
-                // that, the concatenation below keeps the original order.
-                leftPart = namedArg.Substring(index + 1);
+                rightPart = namedArg.Substring(index + 1);
                 if (index > 0)
                 {
-                    rightPart = namedArg.Substring(0, index);
-                }
-
-                try
-                {
-                    address = new ExcelAddress("[" + _cellAddress.Book + "]" + _cellAddress.Sheet + "!" + leftPart);
-
-                    leftPart = _reader.ReadReport(address);
-                }
-                catch
-                {
-
+                    leftPart = namedArg.Substring(0, index);
                 }
 
                 try
@@ -861,7 +850,18 @@ namespace Talrotro.OfficeTools.Transparency
 
                 }
 
-                namedArg = rightPart + leftPart;
+                try
+                {
+                    address = new ExcelAddress("[" + _cellAddress.Book + "]" + _cellAddress.Sheet + "!" + leftPart);
+
+                    leftPart = _reader.ReadReport(address);
+                }
+                catch
+                {
+
+                }
+
+                namedArg = leftPart + rightPart;
             }
             catch
             {
@@ -883,37 +883,37 @@ namespace Talrotro.OfficeTools.Transparency
             {
                 if (month >= 1 && month < 4)
                 {
-                    return fiscalValue = fiscalValue + "1";
+                    return fiscalValue + "1";
                 }
 
                 if (month >= 4 && month < 7)
                 {
-                    return fiscalValue = fiscalValue + "2";
+                    return fiscalValue + "2";
                 }
                 if (month >= 7 && month < 10)
                 {
-                    return fiscalValue = fiscalValue + "3";
+                    return fiscalValue + "3";
                 }
                 if (month >= 10 && month <= 12)
                 {
-                    return fiscalValue = fiscalValue + "4";
+                    return fiscalValue + "4";
                 }
             }
             else if(fiscalValue.Trim().ToUpper().EndsWith("S"))
             {
                 if (month >= 1 && month < 7)
                 {
-                    return fiscalValue = fiscalValue + "1";
+                    return fiscalValue + "1";
                 }
 
                 if (month >= 7 && month <= 12)
                 {
-                    return fiscalValue = fiscalValue + "2";
+                    return fiscalValue + "2";
                 }
             }
             else
             {
-                return fiscalValue = fiscalValue + "1";
+                return fiscalValue + "1";
             }
 
             return fiscalValue;
