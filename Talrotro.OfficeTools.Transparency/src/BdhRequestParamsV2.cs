@@ -242,8 +242,8 @@ namespace Talrotro.OfficeTools.Transparency
             {
                 // With single-date formulas enabled the end date may be left out, so 3 parameters
                 // are enough; otherwise 4 are required.
-                int fieldsWithoutPeriodOffset = ApiRegistrySettings.IsEnabledForSingleDate.Value ? 3 : 4;
-                if (_bdhFormula.Params.Length < fieldsWithoutPeriodOffset)
+                int requiredParameterCount = ApiRegistrySettings.IsEnabledForSingleDate.Value ? 3 : 4;
+                if (_bdhFormula.Params.Length < requiredParameterCount)
                     return false;
 
                 // With 4 or fewer parameters _arguments stays null, and every option helper below

@@ -148,7 +148,7 @@ namespace Talrotro.OfficeTools.Transparency
                         if (functionIndex != 0)
                         {
                             finalExpression = finalExpression.Substring(functionIndex);
-                            int pass = 0, count = 0, index = -1;
+                            int openCount = 0, closeCount = 0, index = -1;
                             //trim the text to after function name. eg: text = "testtestBDH(functionblabla1,functionblabla2),split)"
                             //we want the result to be "BDH(functionblabla1,functionblabla2),split)"
                             do
@@ -163,9 +163,9 @@ namespace Talrotro.OfficeTools.Transparency
                                 }
                                 // stop once the parentheses are balanced, e.g. "BDH(functionblabla1,functionblabla2)"
                                 string upToIndex = finalExpression.Substring(0, index + 1);
-                                pass = upToIndex.Split('(').Length - 1;
-                                count = upToIndex.Split(')').Length - 1;
-                            } while (pass != count);
+                                openCount = upToIndex.Split('(').Length - 1;
+                                closeCount = upToIndex.Split(')').Length - 1;
+                            } while (openCount != closeCount);
                             finalExpression = finalExpression.Substring(0, index + 1);
                         }
                         // prefix "=" so the text parses as a formula, e.g. "=BDH(functionblabla1,functionblabla2)"

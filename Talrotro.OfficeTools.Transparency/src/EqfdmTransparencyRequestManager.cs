@@ -212,7 +212,7 @@ namespace Talrotro.OfficeTools.Transparency
             if (RequestCompleted != null)
             {
                 RequestCompleted(this, new TransparencyCompletionRequestEventArg(requestParams));
-            };
+            }
         }
 
 		/// <summary>
@@ -254,11 +254,11 @@ namespace Talrotro.OfficeTools.Transparency
 		/// </summary>
 		public void Request(IRequestParams requestParams)
 		{
-            bool isPending = pendingRequestParams == null;
+            bool notBusy = pendingRequestParams == null;
 
             pendingRequestParams = requestParams;
 
-            if (isPending)
+            if (notBusy)
             {
                 requestAsyncHandler.BeginInvoke(requestParams, null, null);
             }

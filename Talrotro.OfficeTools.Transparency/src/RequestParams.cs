@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Talrotro.OfficeTools.DataModel;
-using Talrotro.OfficeTools.Transparency;
 using Talrotro.Util;
 using Talrotro.Util.Api.DataTypes;
 
@@ -216,20 +215,20 @@ namespace Talrotro.OfficeTools.Transparency
                     // name before the code lookup.
                     fiscalPeriod = TransparencyRequestUtils.GetServicePeriodCode(string.Format("{0}{1}", calendarType.ToString().First(), fiscalPeriod));
                 }
-                TransparencyDataParameters TransparencyRequestData = TransparencyRequestUtils.GetTransparencyParametersByCode(fiscalPeriod);
+                TransparencyDataParameters periodParameters = TransparencyRequestUtils.GetTransparencyParametersByCode(fiscalPeriod);
 
                 // If no parameters match the code, the step still succeeds. In that case
                 // periodicity, calendar type and both dates stay null.
-                if (TransparencyRequestData != null)
+                if (periodParameters != null)
                 {
                     // The table names the calendar Fiscal, Calendar or Actual; the service takes the
                     // calendar types that BdhRequestParamsV2 sends for the F, C and A codes.
-                    this.stringCalendarType = (TransparencyRequestData.CalendarType == "Calendar" ? eqfdmsrv.CalendarTypeXSD.CALENDAR_YEAR
-                        : TransparencyRequestData.CalendarType == "Actual" ? eqfdmsrv.CalendarTypeXSD.ANNUAL_YEAR : eqfdmsrv.CalendarTypeXSD.FISCAL_YEAR).ToString();
-                    this.periodicity = TransparencyRequestData.Periodicity;
+                    this.stringCalendarType = (periodParameters.CalendarType == "Calendar" ? eqfdmsrv.CalendarTypeXSD.CALENDAR_YEAR
+                        : periodParameters.CalendarType == "Actual" ? eqfdmsrv.CalendarTypeXSD.ANNUAL_YEAR : eqfdmsrv.CalendarTypeXSD.FISCAL_YEAR).ToString();
+                    this.periodicity = periodParameters.Periodicity;
                     // Start and end are the same "PeriodString year" text, so the request covers a
                     // single period.
-                    string period = string.Format("{0} {1}", TransparencyRequestData.PeriodString, this.fiscalYear);
+                    string period = string.Format("{0} {1}", periodParameters.PeriodString, this.fiscalYear);
                     this.startDate = period;  
                     this.endDate = period; 
                 }
@@ -314,8 +313,8 @@ namespace Talrotro.OfficeTools.Transparency
         /// </summary>
         private bool ReadFundamentalsWorksheetData()
         {
-            bool success = true;
-            bool success1 = true;
+            bool verticalSuccess = true;
+            bool horizontalSuccess = true;
             bool generalStatus = false;
 
             FundamentalsParametersReader fundHelper = null;
@@ -333,7 +332,7 @@ namespace Talrotro.OfficeTools.Transparency
                 string currency = string.Empty;
                 isVertical = true;
                 IFundamentalsRow fundamentalsRow = null;
-                while (success)
+                while (verticalSuccess)
                 {
                     try
                     {
@@ -377,13 +376,13 @@ namespace Talrotro.OfficeTools.Transparency
 
                         startingAddress = startingAddress.OffsetBy(0, rowDiff + 1 + REPORT_SPACE);
                     }
-                    catch { success = false; }
+                    catch { verticalSuccess = false; }
                     
                 }
                 // If no vertical report was read, this is null. The first OffsetBy then throws and
                 // the horizontal scan ends at once.
                 startingAddress = hrzRptsStartingAddress;
-                while (success1)
+                while (horizontalSuccess)
                 {
                     try
                     {
@@ -421,7 +420,7 @@ namespace Talrotro.OfficeTools.Transparency
                         else
                             startingAddress = startingAddress.OffsetBy(reportRegion.Column2Num + 1 - (reportRegion.ColumnNum + 1) + 1 + REPORT_SPACE, -fundHelper.FundamentalsOffset);
                     }
-                    catch { success1 = false; }
+                    catch { horizontalSuccess = false; }
 
                 }
                 generalStatus = true;
@@ -436,7 +435,7 @@ namespace Talrotro.OfficeTools.Transparency
 
         public FACalendarTypeEnum CalendarType { get { return calendarType; } }
         public FADisplayOrderEnum DisplayOrder { get { return displayOrder; } }
-        public FundamentalsLayoutOptionsModel.ReportDir LayoutDirection { get { if (isVertical == true) return FundamentalsLayoutOptionsModel.ReportDir.Vertical; else return FundamentalsLayoutOptionsModel.ReportDir.Horizontal; } }
+        public FundamentalsLayoutOptionsModel.ReportDir LayoutDirection { get { if (isVertical) return FundamentalsLayoutOptionsModel.ReportDir.Vertical; else return FundamentalsLayoutOptionsModel.ReportDir.Horizontal; } }
 
 
         public List<RefreshRequestParams> RefreshRequestParamsItems { get { return refreshRequestParamsItems; } }

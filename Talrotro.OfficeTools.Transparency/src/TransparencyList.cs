@@ -194,15 +194,15 @@ namespace Talrotro.OfficeTools.Transparency
 
 				if (node != null)
 				{
-					ITransparencyItem att = node.Tag as ITransparencyItem;
+					ITransparencyItem nodeItem = node.Tag as ITransparencyItem;
 
-					if (att != null && att.Document == null)
+					if (nodeItem != null && nodeItem.Document == null)
 					{
 						node.ForeColor = HighlightColor;
 
 						if (i < operands.Length)
 						{
-							node.SubItems[0].Text = formatter.Format(att.Value, operands[i]);
+							node.SubItems[0].Text = formatter.Format(nodeItem.Value, operands[i]);
 					    }
 					}	
 				}

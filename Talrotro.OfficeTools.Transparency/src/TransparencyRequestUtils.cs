@@ -182,9 +182,8 @@ namespace Talrotro.OfficeTools.Transparency
             }
             else
             {
-                // Character 34 is the double quote. Every quote in the text is removed, not only
-                // the outer pair.
-                char c = Convert.ToChar(34);
+                // Every quote in the text is removed, not only the outer pair.
+                char c = '"';
                 int padIndex = evaluatedParam.IndexOf(c.ToString());
                 while (padIndex >= 0)
                 {
@@ -212,7 +211,7 @@ namespace Talrotro.OfficeTools.Transparency
             }
             else
             {
-                char c = Convert.ToChar(34);
+                char c = '"';
                 int padIndex = evaluatedParam.IndexOf(c.ToString());
                 while (padIndex >= 0)
                 {
@@ -1008,7 +1007,7 @@ namespace Talrotro.OfficeTools.Transparency
 
             // The result is wrapped in one pair of quotes so it reads like a string literal.
             // Example: "\"FX=\"" & D2 with D2 = EUR gives "\"FX=EUR\"".
-            concatenated.Append(Convert.ToChar(34));
+            concatenated.Append('"');
             for (int i = 0; i < parts.Length; i++)
             {
                 // A quoted "+" or "-" part is appended with its quotes, so the result may hold
@@ -1047,7 +1046,7 @@ namespace Talrotro.OfficeTools.Transparency
                     }
                 }
             }
-            concatenated.Append(Convert.ToChar(34));
+            concatenated.Append('"');
 
             return concatenated.ToString();
         }

@@ -402,8 +402,7 @@ namespace Talrotro.OfficeTools.Transparency
 			{
 				// The cookie names this tool's Excel instance in the running object table. Only a
 				// COMException falls back to whichever Excel is active.
-				object objApp = RunningTableUtil.GetObject(this.cookie);
-				return (Microsoft.Office.Interop.Excel.Application)objApp;
+				return (Microsoft.Office.Interop.Excel.Application)RunningTableUtil.GetObject(this.cookie);
             }
 			catch (COMException ex)
 			{
@@ -418,7 +417,7 @@ namespace Talrotro.OfficeTools.Transparency
 		{
 			// Smart-client hosts skip task-pane attachment, so taskpaneWinLocation,
 			// containerController and the LocationChanged handler are never set up there.
-			if (_isSmartClient == false)
+			if (!_isSmartClient)
 			{
 				DoTaskPaneAttachment();
 				// The position that LocationChanged snaps back to while locationLocker is true.

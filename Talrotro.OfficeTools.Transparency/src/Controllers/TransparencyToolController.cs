@@ -100,7 +100,7 @@ namespace Talrotro.OfficeTools.Transparency.Controllers
             {
                 // A fresh instance is built rather than reusing the one below, so old and current
                 // never share one object.
-                _oldExcelAddress = new ExcelAddress(book, sheet, @col, @row, @col, @row);
+                _oldExcelAddress = new ExcelAddress(book, sheet, col, row, col, row);
                 _excelScrollbarNavigator.OldExcelAddress = _oldExcelAddress;
             }
             else
@@ -112,7 +112,7 @@ namespace Talrotro.OfficeTools.Transparency.Controllers
             }
             // Both corners use the same column and row, making a single-cell range even when the
             // selection covered several cells.
-            _excelAddress = new ExcelAddress(book, sheet, @col, @row, @col, @row);
+            _excelAddress = new ExcelAddress(book, sheet, col, row, col, row);
             _excelScrollbarNavigator.ExcelAddress = _excelAddress;
         }
         /// <summary>
