@@ -54,9 +54,9 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Extensions
 
             if (enumerable != null)
             {
-                foreach (object ii in enumerable)
+                foreach (object item in enumerable)
                 {
-                    list.Add((T)ii);
+                    list.Add((T)item);
                 }
             }
 

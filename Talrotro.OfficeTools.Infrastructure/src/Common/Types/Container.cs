@@ -76,9 +76,9 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
                 {
                     throw new ArgumentNullException("other");
                 }
-                int c1 = this.Type.FullName.Compare(other.Type.FullName);
-                int c2 = this.Name.Compare(other.Name);
-                return c1 == 0 ? c2 : c1;
+                int typeOrder = this.Type.FullName.Compare(other.Type.FullName);
+                int nameOrder = this.Name.Compare(other.Name);
+                return typeOrder == 0 ? nameOrder : typeOrder;
             }
 
             /// <summary>
@@ -620,7 +620,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
             if (value.RegistrationType == RegistrationType.InstanceDelegate ||
                 value.RegistrationType == RegistrationType.InstanceType)
             {
-                if (name != null && name.Equals("PaneViewContainerForm") == true){
+                if (name != null && name.Equals("PaneViewContainerForm")){
                      //Need to retain the original type instances for lifetime
                 }
                 else
@@ -787,10 +787,10 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
                     continue;
                 }
 
-                object[] obj;
+                object[] arguments;
                 try
                 {
-                    obj = paramsInfo.Select(parameter => this.Resolve<object>(parameter.ParameterType, null)).ToArray();
+                    arguments = paramsInfo.Select(parameter => this.Resolve<object>(parameter.ParameterType, null)).ToArray();
                 }
                 catch
                 {
@@ -798,7 +798,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
                 }
                 try
                 {
-                    var instance = constructor.Invoke(obj);
+                    var instance = constructor.Invoke(arguments);
                     instance.ApplySetters(setters);
                     return instance;
                 }
@@ -834,7 +834,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Common.Types
 
             foreach (RegistrationValue value in this.Registrations.Values)
             {
-                if (value.RegistrationType != RegistrationType.Instance || value.Value == this || value.IsDisposable == false)
+                if (value.RegistrationType != RegistrationType.Instance || value.Value == this || !value.IsDisposable)
                 {
                     continue;
                 }

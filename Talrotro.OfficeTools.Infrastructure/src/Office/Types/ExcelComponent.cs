@@ -205,7 +205,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
     {
       // Events are suspended while dependents are traced, and returning here keeps those temporary
       // moves from replacing the tracked address.
-      if (this.EventsSuspended == true)
+      if (this.EventsSuspended)
       {
         return;
       }
@@ -224,7 +224,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
 
     private void Excel_SheetSelectionChangeEventHandler(Object Sh, Range Target)
     {
-      if (this.EventsSuspended == true)
+      if (this.EventsSuspended)
       {
         return;
       }
@@ -315,18 +315,18 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
 
     public void UpdateExcelAddress(ExcelAddress address)
     {
-      // convert column number to display format such as "BA" for 52
-      String cellColNum = ExcelAddress.ColNumToDisplay(address.ColumnNum);
+      // convert column number to display format such as "AZ" for 52
+      String cellColumn = ExcelAddress.ColNumToDisplay(address.ColumnNum);
 
       // convert row number to display format
-      String cellRowNum = ExcelAddress.RowNumToDisplay(address.RowNum);
+      String cellRow = ExcelAddress.RowNumToDisplay(address.RowNum);
 
       String sheetName = address.Sheet;
       String bookName = address.Book;
 
       // Start and end get the same column and row, so the stored address always names a single
       // cell. Setting it raises PropertyChanged even when the value is unchanged.
-      ExcelAddress = new ExcelAddress(bookName, sheetName, cellColNum, cellRowNum, cellColNum, cellRowNum);
+      ExcelAddress = new ExcelAddress(bookName, sheetName, cellColumn, cellRow, cellColumn, cellRow);
     }
 
     /// <summary>
@@ -349,8 +349,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
 
       for (var i = 0; i < macroParameters.Length; i++)
       {
-        var param = parameters != null && i < parameters.Length ? parameters[i] : Missing;
-        macroParameters[i] = param;
+        macroParameters[i] = parameters != null && i < parameters.Length ? parameters[i] : Missing;
       }
 
       using (var excelObj = this.GetExcel())
@@ -436,7 +435,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
       var address = (string)this.RunMacro("xlRangeAddressForName", namedRange);
 
       // A null or empty macro result means the name has no address, and null is returned.
-      if (String.IsNullOrEmpty(address) == true)
+      if (String.IsNullOrEmpty(address))
       {
         return null;
       }

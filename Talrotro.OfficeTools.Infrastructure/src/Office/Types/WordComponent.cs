@@ -100,9 +100,7 @@ namespace Talrotro.OfficeTools.Infrastructure.Office.Types
                 {
                     // Parameters beyond the 30th are dropped. Unfilled slots get Type.Missing so
                     // Word treats them as omitted.
-                    object param = parameters != null && i < parameters.Length ? parameters[i] : Missing;
-
-                    args[i] = param;
+                    args[i] = parameters != null && i < parameters.Length ? parameters[i] : Missing;
                 }
 
                 // Arguments are evaluated left to right, so slot i is passed in position i.

@@ -55,9 +55,8 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
                 if (window == null) {
                     try {
                         Point ownerCenter = owner.PointToScreen(new Point(owner.ActualWidth/2, owner.ActualHeight/2));
-                        Point startupLocation = ownerCenter;
-                        _window.Left = startupLocation.X;
-                        _window.Top = startupLocation.Y;
+                        _window.Left = ownerCenter.X;
+                        _window.Top = ownerCenter.Y;
                     }
                     catch (Exception e)
                     {

@@ -155,11 +155,11 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
                     customColorpickerWindow.Left = locationFromScreen.X;
                     customColorpickerWindow.Top = locationFromScreen.Y + this.ActualHeight;
                     customColorpickerWindow.WindowStartupLocation = WindowStartupLocation.Manual;
-                    customColorpickerWindow.Background = (Brush)Brushes.Silver;
+                    customColorpickerWindow.Background = Brushes.Silver;
                     // Setting the owner keeps the dialog tied to the window that hosts the picker.
                     // If there is no host window, GetWindow returns null and the dialog has no
                     // owner.
-                    customColorpickerWindow.Owner = Window.GetWindow((DependencyObject)this);
+                    customColorpickerWindow.Owner = Window.GetWindow(this);
 
                     CustomColorPicker child = new CustomColorPicker();
                     // Starting from "No Color" seeds the dialog with 255, 255, 255, because
@@ -168,12 +168,10 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
                     child.Red = SelectedColorInfo.Color.R;
                     child.Green = SelectedColorInfo.Color.G;
                     child.Blue = SelectedColorInfo.Color.B;
-                    customColorpickerWindow.Content = (object)child;
-                    bool? nullable = customColorpickerWindow.ShowDialog();
-                    bool flag = true;
+                    customColorpickerWindow.Content = child;
                     // ShowDialog returns a nullable bool. Only an explicit true counts as OK;
                     // false and null both leave the selection as it was.
-                    if (nullable.GetValueOrDefault() == flag & nullable.HasValue)
+                    if (customColorpickerWindow.ShowDialog() == true)
                     {
                         // FromRgb always gives alpha 255, so a custom colour is opaque even when
                         // the dialog was started from the transparent "No Color".

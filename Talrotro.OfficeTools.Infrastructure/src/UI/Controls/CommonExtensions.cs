@@ -35,8 +35,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Controls
             cb.CopyPixels(pixels, 4, 0);
             // The bytes are read as blue, green, red, alpha, which assumes a 32-bit source in that
             // byte order.
-            Color c = Color.FromArgb(pixels[3], pixels[2], pixels[1], pixels[0]);
-            return c;
+            return Color.FromArgb(pixels[3], pixels[2], pixels[1], pixels[0]);
         }
         #endregion
 

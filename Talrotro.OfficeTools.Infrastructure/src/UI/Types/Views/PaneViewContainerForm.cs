@@ -44,7 +44,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
                 {
                     var rect = new RECT();
                     const int topOffset = 150;
-                    const int offsetxx = 20;
+                    const int rightOffset = 20;
                     const int bottomOffset = 70;
                     var context = container.Resolve<IApplicationContext>();
 
@@ -54,7 +54,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
 
                    
                     SetOwner();
-                    this.Location = new Point(rect.Location.X + rect.Width - this.Size.Width-offsetxx,
+                    this.Location = new Point(rect.Location.X + rect.Width - this.Size.Width-rightOffset,
                                               rect.Location.Y + topOffset);
                     this.Size = new Size(this.Size.Width, rect.Bottom - this.Location.Y-bottomOffset);
                     _originalLocation = Location;

@@ -220,7 +220,7 @@ namespace Talrotro.OfficeTools.Infrastructure.UI.Types.Views
                 {
                     // Exceptions from clearing the WPF child are swallowed, so the ElementHost is
                     // still removed.
-                    _elementHost.Child = (System.Windows.UIElement) null;
+                    _elementHost.Child = null;
                 }
                 catch { }
                 Controls.Remove(_elementHost);
