@@ -202,7 +202,7 @@ namespace Talrotro.OfficeTools.Transparency
                 ExcelAddress address = null;
                 string param = string.Empty;
                 string[] splitParam = null;
-                string[] splitParam2 = null;
+                string[] splitValues = null;
                 string evaluatedValue = string.Empty;
 
                 sb.StartFormula("BDH");
@@ -272,12 +272,12 @@ namespace Talrotro.OfficeTools.Transparency
                                 address = new ExcelAddress(_bdhFormula.Params[i + 1]);
                                 cellAddress = new ExcelAddress("[" + _cellAddress.Book + "]" + _cellAddress.Sheet + "!" + TransparencyRequestUtils.GetNamedRange(address));
                                 param = _reader.ReadReport(cellAddress);
-                                splitParam2 = param.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                                if (splitParam.Length == splitParam2.Length)
+                                splitValues = param.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                                if (splitParam.Length == splitValues.Length)
                                 {
                                     for (int j = 0; j < splitParam.Length; j++)
                                     {
-                                        sb.AddParam(splitParam[j].Trim() + "=" + splitParam2[j].Trim());
+                                        sb.AddParam(splitParam[j].Trim() + "=" + splitValues[j].Trim());
                                     }
 
                                 }
@@ -315,13 +315,13 @@ namespace Talrotro.OfficeTools.Transparency
                                 // same separator Excel uses between arguments, and then zipped
                                 // pairwise as name=value.
                                 splitParam = _bdhFormula.Params[i].Trim().Split(new string[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
-                                splitParam2 = _bdhFormula.Params[i + 1].Trim().Split(new string[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
+                                splitValues = _bdhFormula.Params[i + 1].Trim().Split(new string[] { CultureInfo.CurrentCulture.TextInfo.ListSeparator }, StringSplitOptions.RemoveEmptyEntries);
 
-                                if (splitParam.Length == splitParam2.Length)
+                                if (splitParam.Length == splitValues.Length)
                                 {
                                     for (int j = 0; j < splitParam.Length; j++)
                                     {
-                                        sb.AddParam(splitParam[j] + "=" + splitParam2[j]);
+                                        sb.AddParam(splitParam[j] + "=" + splitValues[j]);
                                     }
                                 }
                             }
