@@ -57,7 +57,7 @@ namespace Talrotro.OfficeTools.Transparency
 		private IRequestManager fieldDescriptionRequestManager;
 		private IRequestManager periodNotesRequestManager;
 		private TransparencyToolController containerController;
-		private TaskpaneWindowLocator taskpaneWinLocation;
+		private TaskpaneWindowLocator taskpaneWinLocator;
 		private DataTransparencyFactory _dataTransparencyFactory;
 		private IScrollable scrollbarNavigator;
 		/// <summary>
@@ -415,7 +415,7 @@ namespace Talrotro.OfficeTools.Transparency
 
 		private void TransparencyTool_Load(object sender, EventArgs e)
 		{
-			// Smart-client hosts skip task-pane attachment, so taskpaneWinLocation,
+			// Smart-client hosts skip task-pane attachment, so taskpaneWinLocator,
 			// containerController and the LocationChanged handler are never set up there.
 			if (!_isSmartClient)
 			{
@@ -478,7 +478,7 @@ namespace Talrotro.OfficeTools.Transparency
 				isTilingSender = true;
 				// Unlocked before tiling, or LocationChanged would snap the tool back.
 				locationLocker = false;
-				taskpaneWinLocation.DoTiling();
+				taskpaneWinLocator.DoTiling();
 				EventsUnregistration();
 				buttonTiling.Image = Transparency.Properties.Resources._16x16_unlock;
 				buttonTiling.FlatAppearance.BorderSize = 0;
@@ -488,7 +488,7 @@ namespace Talrotro.OfficeTools.Transparency
 				isTiled = false;
 				toolTipTiling.SetToolTip(buttonTiling, "Auto Tile");
 				isInTilingMode = false;
-				taskpaneWinLocation.DoUnTiling();
+				taskpaneWinLocator.DoUnTiling();
 				// Back in its place over Excel: locked there again, and following the selection.
 				originalLocation = Location;
 				locationLocker = true;
@@ -500,7 +500,7 @@ namespace Talrotro.OfficeTools.Transparency
 
 		private void DoTilingValidation()
 		{
-			if (taskpaneWinLocation.DoTilingValidation())
+			if (taskpaneWinLocator.DoTilingValidation())
 			{
 				buttonTiling.Enabled = true;
 			}
@@ -514,16 +514,16 @@ namespace Talrotro.OfficeTools.Transparency
 		{
 			// containerController exists only after this runs, and AsyncInvokeAction and
 			// EventsUnregistration rely on it.
-			taskpaneWinLocation = new TaskpaneWindowLocator(this.excelVersion, _hwndOwner, Handle, Size, Height, Width);
-			taskpaneWinLocation.OnWinAttachmentReady += new TaskpaneWindowLocator.AttachmentEventHandler(taskpaneWinLocation_OnWinAttachmentReady);
-			taskpaneWinLocation.DoTaskPaneAttachment();
+			taskpaneWinLocator = new TaskpaneWindowLocator(this.excelVersion, _hwndOwner, Handle, Size, Height, Width);
+			taskpaneWinLocator.OnWinAttachmentReady += new TaskpaneWindowLocator.AttachmentEventHandler(taskpaneWinLocator_OnWinAttachmentReady);
+			taskpaneWinLocator.DoTaskPaneAttachment();
 			InitController();
 		}
 
 		private void InitController()
 		{
 			// The controller takes the tool's location and size as they are at this point.
-			containerController = new TransparencyToolController(cookie, Location, Size, taskpaneWinLocation.ScrollbarNavigator);
+			containerController = new TransparencyToolController(cookie, Location, Size, taskpaneWinLocator.ScrollbarNavigator);
 			containerController.OnScrollingRequired += containerController_OnScrollingRequired;
 		}
 
@@ -550,7 +550,7 @@ namespace Talrotro.OfficeTools.Transparency
 			}
 		}
 
-		private void  taskpaneWinLocation_OnWinAttachmentReady(object sender, AttachmentEventArgs e)
+		private void  taskpaneWinLocator_OnWinAttachmentReady(object sender, AttachmentEventArgs e)
 		{
 	
 			// Size and location are applied before LocationChanged is subscribed below, so these
@@ -572,7 +572,7 @@ namespace Talrotro.OfficeTools.Transparency
 				LOGGER.Warn("Failed to locate the Data Transparency UI as an out proc task pane");
 			}
 
-			scrollbarNavigator = new ScrollbarNavigator(taskpaneWinLocation.ScrollbarParent, taskpaneWinLocation.HscrollbarHandle);
+			scrollbarNavigator = new ScrollbarNavigator(taskpaneWinLocator.ScrollbarParent, taskpaneWinLocator.HscrollbarHandle);
 			this.LocationChanged += new EventHandler(TransparencyTool_LocationChanged);
 		}
 
